@@ -1,0 +1,9 @@
+namespace FrontDisplay
+{
+    public interface IAnimatedBackground : IBackground
+    {
+        void Start();
+
+        void Stop();
+    }
+}

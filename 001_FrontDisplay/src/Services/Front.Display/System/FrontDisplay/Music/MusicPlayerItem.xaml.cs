@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace FrontDisplay.Music
+{
+    /// <summary>
+    /// Interaction logic for MusicPlayerItem.xaml
+    /// </summary>
+    public partial class MusicPlayerItem : UserControl
+    {
+        public MusicPlayerItem()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Concurrent;
+using System.Runtime.CompilerServices;
+
+namespace MPlayer.Common
+{
+	public class ConfigItem
+	{
+		public string PropertyName { get; set; }
+		public Type Type { get; set; }
+		public object Value { get; set; }
+		public string Name { get; set; }
+		public bool IsRequired { get; set; }
+	}
+}

@@ -1,0 +1,8 @@
+using System.Collections.Generic;
+
+namespace MPlayer.Common
+{
+	public class Config : List<ConfigItem>
+	{
+	}
+}

@@ -1,0 +1,8 @@
+namespace MPlayer.Common
+{
+    public class Output
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace MPlayer.Common
+{
+    public enum PlayerState
+    {
+        Stopped,
+        Playing,
+        Paused,
+        Unknown
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace MPlayer.Common
+{
+	public class SpectrumInfo
+	{
+		public int Length;
+		public Single[] Left;
+		public Single[] Right;
+	}
+}
