@@ -52,7 +52,11 @@ namespace Def.Log
 
                     if (emailListener != null)
                     {
-                        Listeners.Add(new EmailLogListener(emailListener.From, emailListener.To, emailListener.Subject));
+                        Listeners.Add(new EmailLogListener(emailListener.From, emailListener.To, emailListener.Subject)
+                                          {
+                                              SmtpServer = emailListener.SmtpServer,
+                                              LogLevel = emailListener.Level
+                                          });
                     }
                 }
             }

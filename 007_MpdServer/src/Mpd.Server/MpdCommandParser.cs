@@ -31,7 +31,7 @@ namespace Mpd
 
         internal void ParseCommand(string command)
         {
-            Log.Logger.Debug(string.Format("MPD command: {0}", command));
+            Def.Log.Logger.Debug(string.Format("MPD command: {0}", command));
             var splittedCommand = command.SplitQuoted();
             if (splittedCommand.Length == 0)
             {
@@ -855,9 +855,9 @@ namespace Mpd
         {
             switch (state)
             {
-                case PlayerState.Play:
+                case PlayerState.Playing:
                     return "play";
-                case PlayerState.Pause:
+                case PlayerState.Paused:
                     return "pause";
                 default:
                     return "stop";

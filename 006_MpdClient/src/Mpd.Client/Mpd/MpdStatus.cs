@@ -47,7 +47,7 @@ namespace Mpd
             Playlist = 0;
             PlaylistLength = 0;
             CrossFade = 0;
-            State = PlayerState.Stop;
+            State = PlayerState.Stopped;
             Song = -1;
             SongId = -1;
             Time = new SongTime();
@@ -125,16 +125,16 @@ namespace Mpd
             switch(status)
             {
                 case "play":
-                    return PlayerState.Play;
+                    return PlayerState.Playing;
 
                 case "pause":
-                    return PlayerState.Pause;
+                    return PlayerState.Paused;
 
                 case "stop":
-                    return PlayerState.Stop;
+                    return PlayerState.Stopped;
 
                 default:
-                    return PlayerState.Error;
+                    return PlayerState.Unknown;
             }
         }
 

@@ -27,7 +27,7 @@ namespace System
 		/// <param name="text">Text, který se má rozdělit.</param>
 		/// <param name="delimiters">Oddělovače.</param>
 		/// <returns>Pole s rozděleným textem.</returns>
-		public static string[] SplitQuoted(this string text, string delimiters)
+		public static string[] SplitQuoted(this string text, string delimiters = null)
 		{
 			if (text == null)
 				throw new ArgumentNullException("text");
