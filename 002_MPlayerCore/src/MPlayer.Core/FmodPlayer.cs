@@ -45,7 +45,7 @@ namespace MPlayer.Core
             _lockSoundObj = new object();
             FmodHelper.InitSystem(out _system);
 
-            int numdrivers = FmodHelper.GetCommand(_system.getNumDrivers);
+            int numdrivers = FmodHelper.GetCommand<int>(_system.getNumDrivers);
             if (driverId >= numdrivers)
                 driverId = 0;
 
@@ -172,7 +172,7 @@ namespace MPlayer.Core
 
         public void SelectOutputDevice(int driverId)
         {
-            int numdrivers = FmodHelper.GetCommand(_system.getNumDrivers);
+            int numdrivers = FmodHelper.GetCommand<int>(_system.getNumDrivers);
             if (driverId < 0 || driverId >= numdrivers)
                 driverId = 0;
 

@@ -69,11 +69,9 @@ namespace MPlayer.Core
                 if (tag.datatype == TAGDATATYPE.STRING
                  || tag.datatype == TAGDATATYPE.STRING_UTF8)
                 {
-                    byte[] data = Encoding.Unicode.GetBytes(Marshal.PtrToStringAuto(tag.data) ?? string.Empty);
-                    if (data.Length < tag.datalen)
-                        str = Encoding.UTF8.GetString(data, 0, data.Length);
-                    else
-                        str = Encoding.UTF8.GetString(data, 0, (int)tag.datalen);
+                    byte[] data = new byte[tag.datalen];
+                    Marshal.Copy(tag.data, data, 0, data.Length);
+                    str = Encoding.UTF8.GetString(data);
                 }
                 else
                     str = Marshal.PtrToStringAuto(tag.data);

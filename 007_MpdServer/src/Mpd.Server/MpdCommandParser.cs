@@ -440,7 +440,7 @@ namespace Mpd
                 var fileName = GetStringParameter(0);
                 if (_directories != null && _directories.Contains(fileName))
                 {
-                    fileName = "C:/" + fileName;
+                    fileName = _musicPlayer.Library.Directories.First(d => GetDirectoryWithoutDrive(d) == fileName);
                 }
                 _filesToPlayList.Add(fileName);
             }
@@ -460,6 +460,10 @@ namespace Mpd
 
         private void ProcessCommands()
         {
+            foreach (var name in Enum.GetNames(typeof(MpdCommand)))
+            {
+                _builder.AppendFormat("command: {0}\n", name);
+            }
         }
 
         private void ProcessConsume()
@@ -490,6 +494,7 @@ namespace Mpd
 
         private void ProcessCrossfade()
         {
+            _musicPlayer.CrossFade = GetIntParameter(0);
         }
 
         private void ProcessCurrentSong()
@@ -505,6 +510,7 @@ namespace Mpd
 
         private void ProcessDeleteId()
         {
+            ProcessDelete();
         }
 
         private void ProcessDisableOutput()
@@ -524,6 +530,7 @@ namespace Mpd
 
         private void ProcessFindAdd()
         {
+            _filesToPlayList.AddRange(Search(true).Select(song => song.FileName));
         }
 
         private void ProcessIdle()
@@ -570,14 +577,37 @@ namespace Mpd
 
         private void ProcessListPlaylist()
         {
+            foreach (var song in GetStoredPlaylist())
+            {
+                GetSongInfo(song, false);
+            }
         }
 
         private void ProcessListPlaylistInfo()
         {
+            foreach (var song in GetStoredPlaylist())
+            {
+                GetSongInfo(song);
+            }
         }
 
         private void ProcessListPlaylists()
         {
+            foreach (var name in _musicPlayer.Library.Playlists.Names)
+            {
+                _builder.AppendFormat("playlist: {0}\n", name);
+                _builder.AppendFormat("Last-Modified: {0:yyyy-MM-ddTHH:mm:ssZ}\n", _musicPlayer.Library.Playlists[name].ModifiedDate.ToUniversalTime());
+            }
+        }
+
+        private IPlaylist GetStoredPlaylist()
+        {
+            var playlist = _musicPlayer.Library.Playlists[GetStringParameter(0)];
+            if (playlist == null)
+            {
+                throw new MpdCommandErrorException("No such playlist") { ErrorCode = 50 };
+            }
+            return playlist;
         }
 
         private void ProcessLoad()
@@ -653,6 +683,7 @@ namespace Mpd
 
         private void ProcessPlayId()
         {
+            ProcessPlay();
         }
 
         private void ProcessPlaylist()
@@ -667,32 +698,55 @@ namespace Mpd
 
         private void ProcessPlaylistFind()
         {
+            ProcessPlaylistInfo(GetSearchInfo(true).Match);
         }
 
         private void ProcessPlaylistId()
         {
+            if (_args.Length > 0)
+            {
+                var id = GetIntParameter(0);
+                ProcessPlaylistInfo(song => id-- == 0);
+            }
+            else
+            {
+                ProcessPlaylistInfo();
+            }
         }
 
         private void ProcessPlaylistInfo()
         {
+            ProcessPlaylistInfo(song => true);
+        }
+
+        private void ProcessPlaylistInfo(Func<ISong, bool> predicate)
+        {
             var i = 0;
             foreach (var song in _musicPlayer.Playlist)
             {
-                GetSongInfo(song, i);
+                if (predicate(song))
+                {
+                    GetSongInfo(song, i);
+                }
                 i++;
             }
         }
 
         private void ProcessPlaylistAdd()
         {
+            var name = GetStringParameter(0);
+            var playlist = _musicPlayer.Library.Playlists[name] ?? _musicPlayer.Library.CreatePlaylist(name);
+            playlist.Add(GetStringParameter(1));
         }
 
         private void ProcessPlaylistClear()
         {
+            GetStoredPlaylist().Clear();
         }
 
         private void ProcessPlaylistDelete()
         {
+            GetStoredPlaylist().RemoveAt(GetIntParameter(1));
         }
 
         private void ProcessPlaylistMove()
@@ -701,6 +755,7 @@ namespace Mpd
 
         private void ProcessPlaylistSearch()
         {
+            ProcessPlaylistInfo(GetSearchInfo(false).Match);
         }
 
         private void ProcessPlChanges()
@@ -710,6 +765,10 @@ namespace Mpd
 
         private void ProcessPlChangesPosId()
         {
+            for (var i = 0; i < _musicPlayer.Playlist.Count; i++)
+            {
+                _builder.AppendFormat("cpos: {0}\nId: {0}\n", i);
+            }
         }
 
         private void ProcessPrevious()
@@ -733,6 +792,9 @@ namespace Mpd
 
         private void ProcessRename()
         {
+            var playlist = GetStoredPlaylist();
+            _musicPlayer.Library.Playlists.Remove(GetStringParameter(0));
+            _musicPlayer.Library.Playlists.Add(GetStringParameter(1), playlist);
         }
 
         private void ProcessRepeat()
@@ -765,6 +827,19 @@ namespace Mpd
 
         private void InternalSearch(bool isCompleteMatch)
         {
+            foreach (var song in Search(isCompleteMatch))
+            {
+                GetSongInfo(song);
+            }
+        }
+
+        private IEnumerable<ISong> Search(bool isCompleteMatch)
+        {
+            return _musicPlayer.Library.Search(GetSearchInfo(isCompleteMatch));
+        }
+
+        private SearchInfo GetSearchInfo(bool isCompleteMatch)
+        {
             var searchInfo = new SearchInfo
             {
                 IsCompleteMatch = isCompleteMatch
@@ -784,10 +859,7 @@ namespace Mpd
                 throw new MpdCommandErrorException("incorrect arguments", ex);
             }
 
-            foreach (var song in _musicPlayer.Library.Search(searchInfo))
-            {
-                GetSongInfo(song);
-            }
+            return searchInfo;
         }
 
         private void ProcessSeek()
@@ -797,6 +869,7 @@ namespace Mpd
 
         private void ProcessSeekId()
         {
+            ProcessSeek();
         }
 
         private void ProcessSetvol()

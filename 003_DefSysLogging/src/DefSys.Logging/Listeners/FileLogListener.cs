@@ -22,15 +22,21 @@ namespace Def.Log
 			/// Název bude obsahovat datum a čas.
 			/// </summary>
 			DateTime,
+			/// <summary>
+			/// Název bude název třídy, která zprávu zapisuje.
+			/// </summary>
+			ClassName,
 		}
 
 		private string _logDirectory;
 		private string _logFileName;
 		private string _logFile;
+		private FileNaming _fileNaming;
 
 		private void Constructor(LogLevel logLevel, string logDirectory, FileNaming fileNaming)
 		{
             LogLevel = logLevel;
+            _fileNaming = fileNaming;
             SetLogDirectory(logDirectory);
             string fileMask = "yyyy.MM.dd";
             if (fileNaming == FileNaming.DateTime)
@@ -119,7 +125,10 @@ namespace Def.Log
 					}
 				}
 
-				FileStream stream = new FileStream(_logFile, FileMode.Append);
+				string logFile = _fileNaming == FileNaming.ClassName
+					? _logDirectory + Path.AltDirectorySeparatorChar + GetCallerClassName() + ".txt"
+					: _logFile;
+				FileStream stream = new FileStream(logFile, FileMode.Append);
 				StreamWriter sw = new StreamWriter(stream);
 
 				sw.WriteLine(GetLogLine(message, logLevel));
@@ -134,6 +143,24 @@ namespace Def.Log
 			{
 				// Pokud se nepodaří soubor uložit, aplikace běží a chyby nejsou logovány.
 			}
+		}
+
+		// první třída na zásobníku mimo logování
+		private static string GetCallerClassName()
+		{
+			foreach (var frame in new System.Diagnostics.StackTrace().GetFrames())
+			{
+				var type = frame.GetMethod().DeclaringType;
+				if (type != null && type.Namespace != typeof(Logger).Namespace)
+				{
+					while (type.DeclaringType != null && type.Name.StartsWith("<"))
+					{
+						type = type.DeclaringType;
+					}
+					return type.Name;
+				}
+			}
+			return typeof(Logger).Name;
 		}
 
 	    protected virtual string GetLogLine(string message, LogLevel logLevel)
