@@ -149,20 +149,28 @@ namespace FrontDisplay.Tests
             Greeting = _reader.ReadLine();
         }
 
+        /// <summary>Sends the lines and reads an answer for each command (one for a command list).</summary>
         public string Send(params string[] lines)
         {
+            var answers = 0;
+            var inList = false;
             foreach (var line in lines)
             {
                 _writer.WriteLine(line);
+                inList = line == "command_list_begin" || (inList && line != "command_list_end");
+                answers += inList ? 0 : 1;
             }
             var answer = new StringBuilder();
-            string read;
-            do
+            while (answers-- > 0)
             {
-                read = _reader.ReadLine();
-                answer.Append(read).Append('\n');
+                string read;
+                do
+                {
+                    read = _reader.ReadLine();
+                    answer.Append(read).Append('\n');
+                }
+                while (read != "OK" && !read.StartsWith("ACK"));
             }
-            while (read != "OK" && !read.StartsWith("ACK"));
             return answer.ToString();
         }
 
