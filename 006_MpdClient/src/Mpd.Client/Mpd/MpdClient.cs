@@ -110,6 +110,11 @@ namespace Mpd
             _timer = new System.Threading.Timer(this.TimerTick);
             _timer.Change(_updateTimerPeriod, -1);
 
+            if (!string.IsNullOrEmpty(Config.Password))
+            {
+                this.SetPassword(Config.Password);
+            }
+
             this.UpdateStatus();
             this.UpdateCurrentSong();
 
@@ -164,6 +169,11 @@ namespace Mpd
                 if (this._status.Volume != status.Volume)
                 {
                     this.OnVolumeChanged(status.Volume);
+                }
+
+                if (this._status.Playlist != status.Playlist)
+                {
+                    this.OnPlaylistChanged();
                 }
 
                 if (this._status.Bitrate != status.Bitrate)
@@ -324,14 +334,14 @@ namespace Mpd
                 sb.AppendLine(command);
             }
 
-            sb.AppendLine("command_list_end");
+            sb.Append("command_list_end");
 
             SendCommand(sb.ToString());
         }
 
         protected override void SetCrossFade(int value)
         {
-            throw new NotImplementedException();
+            this.SendCommand("crossfade " + value);
         }
 
         protected override void SetRepeat(bool state)

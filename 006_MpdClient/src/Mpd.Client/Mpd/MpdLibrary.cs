@@ -7,7 +7,7 @@ namespace Mpd
 
     using MPlayer.Common;
 
-    public class MpdLibrary : IMusicLibrary
+    public class MpdLibrary : BaseMusicLibrary
     {
         private MpdClient _mpdClient;
 
@@ -16,7 +16,7 @@ namespace Mpd
             this._mpdClient = client;
         }
 
-        public IEnumerable<ISong> Search(SearchInfo search)
+        public override IEnumerable<ISong> Search(SearchInfo search)
         {
             var sb = new StringBuilder();
             sb.Append("search");
@@ -31,13 +31,7 @@ namespace Mpd
             return MpdSong.GetSongListFromServerResponse(response);
         }
 
-
-        public IEnumerable<ISong> Search(Func<ISong, bool> predicate)
-        {
-            throw new NotImplementedException();
-        }
-
-        public IEnumerable<string> SearchTags(TagItem tag, SearchInfo search)
+        public override IEnumerable<string> SearchTags(TagItem tag, SearchInfo search)
         {
             var tagList = new List<string>();
 
@@ -55,52 +49,64 @@ namespace Mpd
             return tagList;
         }
 
-        public IEnumerable<string> SearchTags(TagItem tag, Func<ISong, bool> predicate)
+        public override IPlaylistCollection Playlists
         {
-            throw new NotImplementedException();
+            get
+            {
+                var playlists = new BasePlaylistCollection();
+                foreach (var name in GetValues("listplaylists", "playlist"))
+                {
+                    playlists.Add(name, new MpdPlaylist(_mpdClient) { Name = name });
+                }
+                return playlists;
+            }
         }
 
-        public event EventHandler DatabaseUpdated;
-
-
-        public IPlaylistCollection Playlists
+        public override IPlaylist CreatePlaylist(string playlistName)
         {
-            get { throw new NotImplementedException(); }
+            var name = MpdClient.EscapeArgument(playlistName);
+            _mpdClient.SendCommandList(new[] { string.Format("save \"{0}\"", name), string.Format("playlistclear \"{0}\"", name) });
+            return new MpdPlaylist(_mpdClient) { Name = playlistName };
         }
 
-        public IPlaylist CreatePlaylist(string playlistName)
+        public override void DeletePlaylist(string playlistName)
         {
-            throw new NotImplementedException();
+            _mpdClient.SendCommand(string.Format("rm \"{0}\"", MpdClient.EscapeArgument(playlistName)));
         }
 
-        public void DeletePlaylist(string playlistName)
+        public override void SetActivePlaylist(string playlistName)
         {
-            throw new NotImplementedException();
+            _mpdClient.SendCommandList(new[] { "clear", string.Format("load \"{0}\"", MpdClient.EscapeArgument(playlistName)) });
         }
 
-        public void SetActivePlaylist(string playlistName)
+        public override void SetActivePlaylist(IPlaylist playlist)
         {
-            throw new NotImplementedException();
+            var songs = playlist.ToList();
+            _mpdClient.Playlist.Clear();
+            _mpdClient.Playlist.AddRange(songs);
         }
 
-        public void SetActivePlaylist(IPlaylist playlist)
+        public override int GetSongId(ISong song)
         {
-            throw new NotImplementedException();
+            return Songs.Select(s => s.FileName).ToList().IndexOf(song.FileName);
         }
 
-        public int GetSongId(ISong song)
+        public override ICollection<ISong> Songs
         {
-            throw new NotImplementedException();
+            get { return MpdSong.GetSongListFromServerResponse(_mpdClient.SendCommandWithResponse("listallinfo")).ToList(); }
         }
 
-        public System.Collections.Generic.ICollection<ISong> Songs
+        public override ICollection<string> Directories
         {
-            get { throw new NotImplementedException(); }
+            get { return GetValues("listall", "directory").ToList(); }
         }
 
-        public System.Collections.Generic.ICollection<string> Directories
+        private IEnumerable<string> GetValues(string command, string key)
         {
-            get { throw new NotImplementedException(); }
+            return _mpdClient.SendCommandWithResponse(command).Split('\n')
+                .Select(line => new KeyValue(line))
+                .Where(kv => kv.Key == key)
+                .Select(kv => kv.Value);
         }
     }
 }

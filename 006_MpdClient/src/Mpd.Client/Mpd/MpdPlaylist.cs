@@ -26,7 +26,7 @@ namespace Mpd
 
         public IEnumerator<ISong> GetEnumerator()
         {
-            var result = _mpd.SendCommandWithResponse("playlistinfo");
+            var result = _mpd.SendCommandWithResponse(Name == null ? "playlistinfo" : Command("listplaylistinfo"));
 
             _list.Clear();
             _list.AddRange(MpdSong.GetSongListFromServerResponse(result));
@@ -55,14 +55,25 @@ namespace Mpd
             get { return _list.Count; }
         }
 
+        // A stored playlist (with a Name) is edited with the playlist* commands, the current one without.
+        private string Command(string command)
+        {
+            return Name == null ? command : string.Format("{0} \"{1}\"", command, MpdClient.EscapeArgument(Name));
+        }
+
+        private string AddCommand(string uri)
+        {
+            return string.Format("{0} \"{1}\"", Command(Name == null ? "add" : "playlistadd"), MpdClient.EscapeArgument(uri));
+        }
+
         public void Add(ISong song)
         {
-            _mpd.SendCommand(string.Format("add \"{0}\"", MpdClient.EscapeArgument(song.FileName)));
+            _mpd.SendCommand(AddCommand(song.FileName));
         }
 
         public void Add(string uri)
         {
-            _mpd.SendCommand(string.Format("add \"{0}\"", MpdClient.EscapeArgument(uri)));
+            _mpd.SendCommand(AddCommand(uri));
         }
 
         public void AddRange(IEnumerable<ISong> songs)
@@ -70,22 +81,27 @@ namespace Mpd
             if (songs == null)
                 return;
 
-            _mpd.SendCommandList(songs.Select(song => string.Format("add \"{0}\"", MpdClient.EscapeArgument(song.FileName))));
+            _mpd.SendCommandList(songs.Select(song => AddCommand(song.FileName)));
         }
 
         public void AddRange(IEnumerable<string> uris)
         {
-            _mpd.SendCommandList(uris.Select(uri => string.Format("add \"{0}\"", MpdClient.EscapeArgument(uri))));
+            _mpd.SendCommandList(uris.Select(AddCommand));
         }
 
         public bool Remove(ISong song)
         {
-            throw new NotImplementedException();
+            var positions = this.Select((s, i) => s.FileName == song.FileName ? i : -1).Where(i => i >= 0).ToList();
+            if (positions.Count > 0)
+            {
+                RemoveRange(positions);
+            }
+            return positions.Count > 0;
         }
 
         public void RemoveAt(int index)
         {
-            throw new NotImplementedException();
+            RemoveRange(new[] { index });
         }
 
         public void RemoveRange(IEnumerable<int> positions)
@@ -98,22 +114,22 @@ namespace Mpd
                 fix++;
             }
 
-            _mpd.SendCommandList(list.Select(id => "delete " + id));
+            _mpd.SendCommandList(list.Select(id => Command(Name == null ? "delete" : "playlistdelete") + " " + id));
         }
 
         public void Clear()
         {
-            _mpd.SendCommand("clear");
+            _mpd.SendCommand(Command(Name == null ? "clear" : "playlistclear"));
         }
 
         public bool Contains(ISong item)
         {
-            throw new NotImplementedException();
+            return this.Any(song => song.FileName == item.FileName);
         }
 
         public ISong this[int index]
         {
-            get { throw new NotImplementedException(); }
+            get { return this.ElementAtOrDefault(index) ?? NullSong.Instance; }
         }
 
         #endregion
