@@ -3,4 +3,4 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build FrontDisplay.slnx
-mono tests/bin/Debug/net48/xunit.console.exe tests/bin/Debug/net48/FrontDisplay.Tests.dll
+mono tests/bin/Debug/net48/xunit.console.exe tests/bin/Debug/net48/FrontDisplay.Tests.dll -noshadow

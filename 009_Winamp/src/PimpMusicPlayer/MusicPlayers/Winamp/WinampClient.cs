@@ -98,6 +98,7 @@ namespace WinampClient
 
         private void UpdatePlaylist()
         {
+            _playlist.Clear();
             foreach (var song in WinampApi.GetPlaylist())
             {
                 _playlist.Add(new Song {Title = song});
@@ -164,7 +165,7 @@ namespace WinampClient
 
         protected override void SetState(PlayerState state)
         {
-            if (State.Equals(PlayerState.Undefined) && !state.Equals(PlayerState.Undefined))
+            if (State.Equals(PlayerState.Unknown) && !state.Equals(PlayerState.Unknown))
             {
                 UpdatePlaylist();
             }
@@ -564,7 +565,7 @@ namespace WinampClient
             case 0: return PlayerState.Stopped;
             case 1: return PlayerState.Playing;
             case 3: return PlayerState.Paused;
-            default: return PlayerState.Undefined;
+            default: return PlayerState.Unknown;
         }
     }
 
@@ -651,7 +652,7 @@ namespace WinampClient
         }
         else
         {
-            status.State = PlayerState.Undefined;
+            status.State = PlayerState.Unknown;
         }
         return status;
     }
