@@ -75,6 +75,7 @@ namespace FrontDisplay.Tests
             _mpd.Send("play 1");
             MusicFolder.WaitFor(() => _player.State == PlayerState.Playing);
             Assert.Contains("state: play\nsong: 1\n", _mpd.Send("status"));
+            System.Threading.Thread.Sleep(100); // paused at 0 ms, a song counts as stopped
             _mpd.Send("pause 1");
             MusicFolder.WaitFor(() => _player.State == PlayerState.Paused);
             _mpd.Send("pause");
