@@ -59,12 +59,13 @@ namespace MPlayer.Core.Database
             _playlist.Remove(song);
             _playlists.RemoveSong(song);
 
-            _songs.Remove(fileName);
+            lock (_songs)
+                _songs.Remove(fileName);
         }
 
         public ICollection<ISong> Songs
         {
-            get { return _songs.ToList().AsReadOnly(); }
+            get { lock (_songs) return _songs.ToList().AsReadOnly(); }
         }
 
         public IPlaylist Playlist
@@ -102,7 +103,9 @@ namespace MPlayer.Core.Database
 
         public void Add(string fileName)
         {
-            _songs.Add(fileName);
+            // the scan adds songs while the player and its MPD clients read them
+            lock (_songs)
+                _songs.Add(fileName);
         }
 
         #region Song Info process
