@@ -113,7 +113,7 @@ namespace iTunesClient
 
         void iTunesOnPlayerStop(object iTrack)
         {
-            State = _iTunes.PlayerPosition != 0 ? PlayerState.PAUSED : PlayerState.STOPPED;
+            State = _iTunes.PlayerPosition != 0 ? PlayerState.Paused : PlayerState.Stopped;
         }
 
         void iTunesOnPlayerPlayEvent(object iTrack)
@@ -123,7 +123,7 @@ namespace iTunesClient
             {
                 return;
             }
-            State = PlayerState.PLAYING;
+            State = PlayerState.Playing;
             _currentSong = CreateSongFromTrack(track);
             OnSongChanged(_currentSong, track.PlayOrderIndex - 1);
         }
@@ -245,7 +245,12 @@ namespace iTunesClient
 
         public override void Seek(int id, int time)
         {
-            
+            if (_iTunes == null)
+            {
+                return;
+            }
+            _iTunes.CurrentPlaylist.Tracks[id + 1].Play();
+            _iTunes.PlayerPosition = time;
         }
         
         public override void Dispose()
