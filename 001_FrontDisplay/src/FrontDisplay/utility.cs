@@ -124,11 +124,7 @@ namespace FrontDisplay
             path = path.NormalizePath();
             if (path.Length > 0 && (path.Length < 2 || path[1] != ':'))
             {
-                string assemblyPath = Assembly.GetExecutingAssembly().CodeBase.NormalizePath();
-                if (assemblyPath.StartsWith("file:///"))
-                {
-                    assemblyPath = assemblyPath.Remove(0, "file:///".Length);
-                }
+                string assemblyPath = new Uri(Assembly.GetExecutingAssembly().CodeBase).LocalPath.NormalizePath();
                 return assemblyPath.Substring(0, assemblyPath.LastIndexOf(Path.AltDirectorySeparatorChar))
                     + Path.AltDirectorySeparatorChar + path + Path.AltDirectorySeparatorChar;
             }

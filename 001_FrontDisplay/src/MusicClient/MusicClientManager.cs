@@ -4,7 +4,6 @@ using System.Linq;
 using MPlayer.Common;
 using System.Reflection;
 using Def.Log;
-using MPlayer.Common.Exceptions;
 using System.IO;
 
 namespace FrontDisplay.Music
@@ -82,7 +81,7 @@ namespace FrontDisplay.Music
                 _player = player;
             }
 
-            if (e.State == PlayerState.Stopped || e.State == PlayerState.Disconnected)
+            if (e.State == PlayerState.Stopped || e.State == PlayerState.Unknown)
             {
                 _player = GetActivePlayer();
             }
@@ -107,14 +106,14 @@ namespace FrontDisplay.Music
                 }
             }
 
-            if (_player.State != PlayerState.Disconnected)
+            if (_player.State != PlayerState.Unknown)
             {
                 return _player;
             }
 
             foreach (var player in _players)
             {
-                if (player.State != PlayerState.Disconnected)
+                if (player.State != PlayerState.Unknown)
                 {
                     return player;
                 }
@@ -128,7 +127,7 @@ namespace FrontDisplay.Music
             try
             {
                 player.Connect();
-                if (_player == NullMusicPlayer.Instance && player.State != PlayerState.Disconnected)
+                if (_player == NullMusicPlayer.Instance && player.State != PlayerState.Unknown)
                 {
                     _player = player;
                     OnCurrentPlayerChanged();

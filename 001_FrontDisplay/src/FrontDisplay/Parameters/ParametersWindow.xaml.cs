@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Def;
+using Localization = Def.Localization;
 using FrontDisplay.Controls;
 
 namespace FrontDisplay

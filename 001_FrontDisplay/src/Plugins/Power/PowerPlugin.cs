@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using FrontDisplay.Properties;
 using Def;
+using Localization = Def.Localization;
 
 namespace FrontDisplay.Power
 {

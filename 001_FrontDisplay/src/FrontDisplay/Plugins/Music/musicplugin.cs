@@ -91,7 +91,26 @@ namespace FrontDisplay.Music
 
         private void PlayerStatusChanged(PlayerState state)
         {
-            IsActive = state == PlayerState.Play;
+            IsActive = state == PlayerState.Playing;
+        }
+
+        public override void Start()
+        {
+            Player = new MusicClientManager();
+            MusicPage = new MusicPage(this);
+            PlaylistPage = new PlaylistPage(this);
+
+            _songPanel = new Label { Content = new OutlineTextBlock { FontSize = 40 }, HorizontalAlignment = HorizontalAlignment.Center };
+            _songPanel.MouseLeftButtonDown += SongPanelMouseLeftButtonDown;
+            PlayerSongChanged(Player.CurrentSong);
+
+            Player.StateChanged += OnPlayerStateChanged;
+            Player.SongChanged += OnPlayerSongChanged;
+
+            _hotkeys.Add(new HotkeyInfo { Win = true, Shift = true, Key = System.Windows.Input.Key.M }, ShowPage);
+            _hotkeys.Register(Application.Current.MainWindow);
+
+            Player.Connect();
         }
 
         public override void Stop()

@@ -9,6 +9,13 @@ namespace FrontDisplay
     /// </summary>
     public partial class MenuPage
     {
+        private static readonly MenuPage _instance = new MenuPage();
+
+        public static MenuPage Instance
+        {
+            get { return _instance; }
+        }
+
         public MenuPage()
         {
             InitializeComponent();
@@ -18,14 +25,7 @@ namespace FrontDisplay
         {
             foreach (IPlugin p in plugins)
             {
-                foreach (var b in p.MenuButtons)
-                {
-                    ControlPanel.Add(b);
-                }
-                foreach (var m in p.MenuItems)
-                {
-                    AddMenuItem(contextMenu, m, 0);
-                }
+                ControlPanel.Add(new MenuPageButton(p, contextMenu));
             }
         }
         

@@ -1,0 +1,29 @@
+using System.Windows.Controls;
+
+namespace FrontDisplay
+{
+    internal class MoveDownAnimation : IAnimation
+    {
+        #region IAnimation Members
+
+        public void Initialize(Control control)
+        {
+            control.SetValue(Canvas.TopProperty, -control.Height);
+        }
+
+        public bool NextStep(Control oldControl, Control newControl)
+        {
+            double top = (double)newControl.GetValue(Canvas.TopProperty);
+            top += 0.04 * newControl.Height;
+            if (top >= 0)
+            {
+                top = 0;
+            }
+            oldControl.SetValue(Canvas.TopProperty, (double)(top + oldControl.Height));
+            newControl.SetValue(Canvas.TopProperty, top);
+            return (top < 0);
+        }
+
+        #endregion
+    }
+}
