@@ -67,7 +67,7 @@ namespace FrontDisplay.Tests
         }
 
         [Fact]
-        public void FileListenerAppendsLinesToItsDatedFile()
+        public void FileListenerAppendsLinesToTheFileOfItsNaming()
         {
             var dir = Path.Combine(Path.GetTempPath(), "fdlog" + Guid.NewGuid().ToString("N"));
             var listener = new FileLogListener(LogLevel.Debug, dir + "/", FileLogListener.FileNaming.DateOnly);
@@ -78,6 +78,9 @@ namespace FrontDisplay.Tests
             Assert.Equal(2, lines.Length);
             Assert.EndsWith("\tInfo\tfirst line", lines[0]);
             Assert.EndsWith("\tError\tsecond line", lines[1]);
+
+            new FileLogListener(LogLevel.Debug, dir, FileLogListener.FileNaming.ClassName).Write("by class", LogLevel.Debug);
+            Assert.EndsWith("\tDebug\tby class", File.ReadAllText(Path.Combine(dir, "LoggerTests.txt")).Trim());
             Directory.Delete(dir, true);
         }
 

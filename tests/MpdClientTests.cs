@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -17,7 +16,7 @@ namespace FrontDisplay.Tests
         private readonly MusicFolder _folder = new MusicFolder();
         private readonly MusicPlayer _server;
         private readonly MpdClient _client = new MpdClient();
-        private readonly List<string> _events = new List<string>();
+        private readonly PlayerEvents _events;
 
         public MpdClientTests()
         {
@@ -28,13 +27,7 @@ namespace FrontDisplay.Tests
             _server.Random = false;
             _server.Repeat = false;
             _client.UpdateTimerPeriod = 50;
-            _client.StateChanged += (s, e) => Record("state " + e.State);
-            _client.SongChanged += (s, e) => Record("song " + e.Position + " " + e.Song.Title);
-            _client.VolumeChanged += (s, e) => Record("volume " + e.Value);
-            _client.RandomChanged += (s, e) => Record("random " + e.Value);
-            _client.RepeatChanged += (s, e) => Record("repeat " + e.Value);
-            _client.TimeChanged += (s, e) => Record("time " + e.Time.TotalSeconds);
-            _client.PlaylistChanged += (s, e) => Record("playlist");
+            _events = new PlayerEvents(_client);
         }
 
         public void Dispose()
@@ -45,16 +38,6 @@ namespace FrontDisplay.Tests
             _folder.Dispose();
         }
 
-        private void Record(string text)
-        {
-            lock (_events) _events.Add(text);
-        }
-
-        private void WaitForEvent(string text)
-        {
-            MusicFolder.WaitFor(() => { lock (_events) return _events.Contains(text); });
-        }
-
         [Fact]
         public void ConnectReadsStatusAndCurrentSong()
         {
@@ -63,7 +46,7 @@ namespace FrontDisplay.Tests
             Assert.Equal("Time", _client.CurrentSong.Title);
             Assert.Equal(MusicFolder.Time, _client.CurrentSong.FileName);
             Assert.Equal(50, _client.Volume);
-            Assert.Contains("volume 50", _events);
+            Assert.Contains("volume 50", _events.All);
         }
 
         [Fact]
@@ -71,30 +54,30 @@ namespace FrontDisplay.Tests
         {
             _client.Connect();
             _client.Play();
-            WaitForEvent("state Playing");
+            _events.WaitFor("state Playing");
             Assert.Equal(PlayerState.Playing, _server.State);
             _client.Next();
-            WaitForEvent("song 1 So What");
+            _events.WaitFor("song 1 So What");
             _client.Previous();
-            WaitForEvent("song 0 Time");
+            _events.WaitFor("song 0 Time");
             _client.Seek(30);
-            WaitForEvent("time 30");
+            _events.WaitFor("time 30");
             _client.Seek(1, 10);
-            WaitForEvent("song 1 So What");
+            _events.WaitFor("song 1 So What");
             _client.Pause();
-            WaitForEvent("state Paused");
+            _events.WaitFor("state Paused");
             _client.Pause(false);
             MusicFolder.WaitFor(() => _server.State == PlayerState.Playing);
             _client.Volume = 70;
-            WaitForEvent("volume 70");
+            _events.WaitFor("volume 70");
             _client.Random = true;
-            WaitForEvent("random True");
+            _events.WaitFor("random True");
             _client.Repeat = true;
-            WaitForEvent("repeat True");
+            _events.WaitFor("repeat True");
             _client.CrossFade = 4;
             Assert.Equal(4, _server.CrossFade);
             _client.Stop();
-            WaitForEvent("state Stopped");
+            _events.WaitFor("state Stopped");
             Assert.Equal(70, _server.Volume);
             Assert.True(_server.Random && _server.Repeat);
         }
@@ -107,7 +90,7 @@ namespace FrontDisplay.Tests
             Assert.Equal(new[] { "Time", "So What" }, playlist.Select(song => song.Title));
             playlist.Add(MusicFolder.Money);
             playlist.AddRange(new[] { MusicFolder.Money, MusicFolder.Time });
-            WaitForEvent("playlist");
+            _events.WaitFor("playlist");
             Assert.Equal(5, _server.Playlist.Count);
             Assert.Equal("Money", playlist[2].Title);
             Assert.True(playlist.Contains(_server.Playlist[3]));

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using MPlayer.Common;
 using MPlayer.Core;
 using Xunit;
 
@@ -177,6 +179,41 @@ namespace FrontDisplay.Tests
         public void Dispose()
         {
             _client.Close();
+        }
+    }
+
+    /// <summary>The events a player raises, as text, for a test to wait on.</summary>
+    public class PlayerEvents
+    {
+        private readonly List<string> _events = new List<string>();
+
+        public PlayerEvents(IMusicPlayer player)
+        {
+            player.StateChanged += (s, e) => Add("state " + e.State);
+            player.SongChanged += (s, e) => Add("song " + e.Position + " " + e.Song.Title);
+            player.TimeChanged += (s, e) => Add("time " + (int)e.Time.TotalSeconds);
+            player.VolumeChanged += (s, e) => Add("volume " + e.Value);
+            player.RandomChanged += (s, e) => Add("random " + e.Value);
+            player.RepeatChanged += (s, e) => Add("repeat " + e.Value);
+            player.PlaylistChanged += (s, e) => Add("playlist");
+            player.ErrorRaised += (s, e) => Add("error " + e.Error.Message);
+        }
+
+        private void Add(string text)
+        {
+            lock (_events) _events.Add(text);
+        }
+
+        public string[] All
+        {
+            get { lock (_events) return _events.ToArray(); }
+        }
+
+        /// <summary>Waits for the event, then forgets those seen so far.</summary>
+        public void WaitFor(string text)
+        {
+            MusicFolder.WaitFor(() => { lock (_events) return _events.Contains(text); });
+            lock (_events) _events.Clear();
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -13,7 +12,7 @@ namespace FrontDisplay.Tests
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "fdwinamp" + Guid.NewGuid().ToString("N"));
         private readonly Process _winamp;
-        private readonly List<string> _events = new List<string>();
+        private PlayerEvents _events;
 
         public WinampClientTests()
         {
@@ -36,24 +35,9 @@ namespace FrontDisplay.Tests
         private WinampClient.WinampClient Connect()
         {
             var client = new WinampClient.WinampClient();
-            client.StateChanged += (s, e) => Record("state " + e.State);
-            client.SongChanged += (s, e) => Record("song " + e.Position + " " + e.Song.Title);
-            client.TimeChanged += (s, e) => Record("time " + (int)e.Time.TotalSeconds);
-            client.VolumeChanged += (s, e) => Record("volume " + e.Value);
-            client.ErrorRaised += (s, e) => Record("error " + e.Error.Message);
+            _events = new PlayerEvents(client);
             client.Connect();
             return client;
-        }
-
-        private void Record(string text)
-        {
-            lock (_events) _events.Add(text);
-        }
-
-        private void WaitForEvent(string text)
-        {
-            MusicFolder.WaitFor(() => { lock (_events) return _events.Contains(text); });
-            lock (_events) _events.Clear();
         }
 
         [Fact]
@@ -63,25 +47,25 @@ namespace FrontDisplay.Tests
             {
                 Assert.Equal(new[] { "Pink Floyd - Time", "Miles Davis - So What", "Money" }, client.Playlist.Select(song => song.Title));
                 client.Play();
-                WaitForEvent("state Playing");
+                _events.WaitFor("state Playing");
                 client.Next();
-                WaitForEvent("song 1 Miles Davis - So What");
+                _events.WaitFor("song 1 Miles Davis - So What");
                 Assert.Equal(300, client.CurrentSong.Time.TotalSeconds);
                 client.Seek(120);
-                WaitForEvent("time 120");
+                _events.WaitFor("time 120");
                 client.Pause();
-                WaitForEvent("state Paused");
+                _events.WaitFor("state Paused");
                 client.Pause(true);
-                WaitForEvent("state Playing");
+                _events.WaitFor("state Playing");
                 client.Previous();
-                WaitForEvent("song 0 Pink Floyd - Time");
+                _events.WaitFor("song 0 Pink Floyd - Time");
                 client.Seek(2, 30);
-                WaitForEvent("song 2 Money");
-                WaitForEvent("time 30");
+                _events.WaitFor("song 2 Money");
+                _events.WaitFor("time 30");
                 client.Volume = 60;
-                WaitForEvent("volume 60");
+                _events.WaitFor("volume 60");
                 client.Stop();
-                WaitForEvent("state Stopped");
+                _events.WaitFor("state Stopped");
                 Assert.Equal(3, client.Playlist.Count);
             }
         }
@@ -95,7 +79,7 @@ namespace FrontDisplay.Tests
                 System.Threading.Thread.Sleep(600);
                 Assert.Equal(PlayerState.Unknown, client.State);
                 Assert.Equal(0, client.Playlist.Count);
-                lock (_events) Assert.Empty(_events);
+                Assert.Empty(_events.All);
             }
         }
     }

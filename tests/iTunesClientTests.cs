@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using MPlayer.Common;
@@ -11,7 +10,7 @@ namespace FrontDisplay.Tests
     public class iTunesClientTests : IDisposable
     {
         private readonly MusicFolder _folder = new MusicFolder();
-        private readonly List<string> _events = new List<string>();
+        private PlayerEvents _events;
 
         public iTunesClientTests()
         {
@@ -29,25 +28,9 @@ namespace FrontDisplay.Tests
         private iTunesClient.iTunesClient Connect()
         {
             var client = new iTunesClient.iTunesClient();
-            client.StateChanged += (s, e) => Record("state " + e.State);
-            client.SongChanged += (s, e) => Record("song " + e.Position + " " + e.Song.Title);
-            client.TimeChanged += (s, e) => Record("time " + (int)e.Time.TotalSeconds);
-            client.VolumeChanged += (s, e) => Record("volume " + e.Value);
-            client.PlaylistChanged += (s, e) => Record("playlist");
-            client.ErrorRaised += (s, e) => Record("error " + e.Error.Message);
+            _events = new PlayerEvents(client);
             client.Connect();
             return client;
-        }
-
-        private void Record(string text)
-        {
-            lock (_events) _events.Add(text);
-        }
-
-        private void WaitForEvent(string text)
-        {
-            MusicFolder.WaitFor(() => { lock (_events) return _events.Contains(text); });
-            lock (_events) _events.Clear();
         }
 
         [Fact]
@@ -56,28 +39,28 @@ namespace FrontDisplay.Tests
             var client = Connect();
             try
             {
-                WaitForEvent("playlist");
+                _events.WaitFor("playlist");
                 Assert.Equal(new[] { "Time", "So What", "Money" }, client.Playlist.Select(song => song.Title));
                 Assert.Equal("Pink Floyd", client.Playlist[0].Artist);
                 Assert.Equal(59, client.Playlist[0].Time.TotalSeconds);
                 client.Play();
-                WaitForEvent("state Playing");
+                _events.WaitFor("state Playing");
                 client.Next();
-                WaitForEvent("song 1 So What");
+                _events.WaitFor("song 1 So What");
                 client.Seek(20);
-                WaitForEvent("time 20");
+                _events.WaitFor("time 20");
                 client.Pause();
-                WaitForEvent("state Paused");
+                _events.WaitFor("state Paused");
                 client.Pause(true);
-                WaitForEvent("state Playing");
+                _events.WaitFor("state Playing");
                 client.Previous();
-                WaitForEvent("song 0 Time");
+                _events.WaitFor("song 0 Time");
                 client.Seek(2, 1);
-                WaitForEvent("song 2 Money");
+                _events.WaitFor("song 2 Money");
                 client.Volume = 30;
-                WaitForEvent("volume 30");
+                _events.WaitFor("volume 30");
                 client.Stop();
-                WaitForEvent("state Stopped");
+                _events.WaitFor("state Stopped");
             }
             finally
             {
@@ -95,7 +78,7 @@ namespace FrontDisplay.Tests
             client.Seek(1, 10);
             Assert.Equal(PlayerState.Unknown, client.State);
             Assert.Null(client.Playlist);
-            lock (_events) Assert.Empty(_events);
+            Assert.Empty(_events.All);
             client.Dispose();
         }
     }

@@ -27,17 +27,15 @@ namespace FrontDisplay
         private static IBackground[] _backgrounds;
         private static IBackground _background;
 
+        static ThemeManager()
+        {
+            _current = ColorTheme.ReadFromFile(Global.Config.Theme);
+            SetBrushColors();
+        }
+
         public static ColorTheme Current
         {
-            get
-            {
-                if (_current == null)
-                {
-                    _current = ColorTheme.ReadFromFile(Global.Config.Theme);
-                    SetBrushColors();
-                }
-                return _current;
-            }
+            get { return _current; }
         }
 
         public static IEnumerable<ColorTheme> ColorThemes
