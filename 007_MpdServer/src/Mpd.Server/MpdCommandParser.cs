@@ -698,7 +698,8 @@ namespace Mpd
 
         private void ProcessPlaylistFind()
         {
-            ProcessPlaylistInfo(GetSearchInfo(true).Match);
+            var search = GetSearchInfo(true);
+            ProcessPlaylistInfo((song, pos) => search.Match(song));
         }
 
         private void ProcessPlaylistId()
@@ -706,7 +707,7 @@ namespace Mpd
             if (_args.Length > 0)
             {
                 var id = GetIntParameter(0);
-                ProcessPlaylistInfo(song => id-- == 0);
+                ProcessPlaylistInfo((song, pos) => pos == id);
             }
             else
             {
@@ -716,15 +717,15 @@ namespace Mpd
 
         private void ProcessPlaylistInfo()
         {
-            ProcessPlaylistInfo(song => true);
+            ProcessPlaylistInfo((song, pos) => true);
         }
 
-        private void ProcessPlaylistInfo(Func<ISong, bool> predicate)
+        private void ProcessPlaylistInfo(Func<ISong, int, bool> predicate)
         {
             var i = 0;
             foreach (var song in _musicPlayer.Playlist)
             {
-                if (predicate(song))
+                if (predicate(song, i))
                 {
                     GetSongInfo(song, i);
                 }
@@ -755,7 +756,8 @@ namespace Mpd
 
         private void ProcessPlaylistSearch()
         {
-            ProcessPlaylistInfo(GetSearchInfo(false).Match);
+            var search = GetSearchInfo(false);
+            ProcessPlaylistInfo((song, pos) => search.Match(song));
         }
 
         private void ProcessPlChanges()

@@ -26,7 +26,7 @@ namespace Mpd
 
         public IEnumerator<ISong> GetEnumerator()
         {
-            var result = _mpd.SendCommandWithResponse(Name == null ? "playlistinfo" : Command("listplaylistinfo"));
+            var result = _mpd.SendCommandWithResponse(Command("playlistinfo", "listplaylistinfo"));
 
             _list.Clear();
             _list.AddRange(MpdSong.GetSongListFromServerResponse(result));
@@ -56,14 +56,14 @@ namespace Mpd
         }
 
         // A stored playlist (with a Name) is edited with the playlist* commands, the current one without.
-        private string Command(string command)
+        private string Command(string current, string stored)
         {
-            return Name == null ? command : string.Format("{0} \"{1}\"", command, MpdClient.EscapeArgument(Name));
+            return Name == null ? current : string.Format("{0} \"{1}\"", stored, MpdClient.EscapeArgument(Name));
         }
 
         private string AddCommand(string uri)
         {
-            return string.Format("{0} \"{1}\"", Command(Name == null ? "add" : "playlistadd"), MpdClient.EscapeArgument(uri));
+            return string.Format("{0} \"{1}\"", Command("add", "playlistadd"), MpdClient.EscapeArgument(uri));
         }
 
         public void Add(ISong song)
@@ -114,12 +114,12 @@ namespace Mpd
                 fix++;
             }
 
-            _mpd.SendCommandList(list.Select(id => Command(Name == null ? "delete" : "playlistdelete") + " " + id));
+            _mpd.SendCommandList(list.Select(id => Command("delete", "playlistdelete") + " " + id));
         }
 
         public void Clear()
         {
-            _mpd.SendCommand(Command(Name == null ? "clear" : "playlistclear"));
+            _mpd.SendCommand(Command("clear", "playlistclear"));
         }
 
         public bool Contains(ISong item)
