@@ -49,10 +49,10 @@ namespace FrontDisplay.Tests
         [Fact]
         public void EditsThePlaylist()
         {
-            _mpd.Send("add \"TestMusic/Jazz/So What.flac\"");
+            _mpd.Send("add \"TestMusic/Jazz/Só Whát.flac\"");
             _mpd.Send("add \"TestMusic/Rock\"");
             Assert.Equal("Id: 3\nOK\n", _mpd.Send("addid \"TestMusic/Rock/Time.mp3\""));
-            Assert.Equal("0:TestMusic/Jazz/So What.flac\n1:TestMusic/Rock/Money.mp3\n2:TestMusic/Rock/Time.mp3\n3:TestMusic/Rock/Time.mp3\nOK\n",
+            Assert.Equal("0:TestMusic/Jazz/Só Whát.flac\n1:TestMusic/Rock/Money.mp3\n2:TestMusic/Rock/Time.mp3\n3:TestMusic/Rock/Time.mp3\nOK\n",
                 _mpd.Send("playlist"));
             _mpd.Send("delete 1");
             _mpd.Send("deleteid 0");
@@ -71,7 +71,7 @@ namespace FrontDisplay.Tests
         [Fact]
         public void ControlsPlayback()
         {
-            _mpd.Send("add \"TestMusic/Rock/Time.mp3\"", "add \"TestMusic/Jazz/So What.flac\"");
+            _mpd.Send("add \"TestMusic/Rock/Time.mp3\"", "add \"TestMusic/Jazz/Só Whát.flac\"");
             _mpd.Send("play 1");
             MusicFolder.WaitFor(() => _player.State == PlayerState.Playing);
             Assert.Contains("state: play\nsong: 1\n", _mpd.Send("status"));
@@ -113,7 +113,7 @@ namespace FrontDisplay.Tests
             Assert.Equal("directory: TestMusic\nOK\n", _mpd.Send("lsinfo"));
             Assert.Equal("directory: TestMusic/Jazz\ndirectory: TestMusic/Rock\nOK\n", _mpd.Send("lsinfo TestMusic"));
             Assert.Contains("file: TestMusic/Rock/Time.mp3\nTime: 59\nArtist: Pink Floyd\n", _mpd.Send("lsinfo TestMusic/Rock"));
-            Assert.Equal("directory: TestMusic/Jazz\nfile: TestMusic/Jazz/So What.flac\nOK\n", _mpd.Send("listall TestMusic/Jazz"));
+            Assert.Equal("directory: TestMusic/Jazz\nfile: TestMusic/Jazz/Só Whát.flac\nOK\n", _mpd.Send("listall TestMusic/Jazz"));
             Assert.Contains("Title: So What\n", _mpd.Send("listallinfo"));
 
             _mpd.Send("lsinfo TestMusic", "add TestMusic/Jazz", "findadd title Money");
@@ -128,12 +128,12 @@ namespace FrontDisplay.Tests
         {
             _mpd.Send("add TestMusic/Rock");
             _mpd.Send("save rock");
-            _mpd.Send("playlistadd jazz \"TestMusic/Jazz/So What.flac\"");
+            _mpd.Send("playlistadd jazz \"TestMusic/Jazz/Só Whát.flac\"");
             _mpd.Send("playlistadd jazz TestMusic/Rock/Money.mp3");
             var lists = _mpd.Send("listplaylists");
             Assert.Contains("playlist: jazz\nLast-Modified: ", lists);
             Assert.Contains("playlist: rock\nLast-Modified: ", lists);
-            Assert.Equal("file: TestMusic/Jazz/So What.flac\nfile: TestMusic/Rock/Money.mp3\nOK\n", _mpd.Send("listplaylist jazz"));
+            Assert.Equal("file: TestMusic/Jazz/Só Whát.flac\nfile: TestMusic/Rock/Money.mp3\nOK\n", _mpd.Send("listplaylist jazz"));
             _mpd.Send("playlistdelete jazz 1");
             Assert.Contains("Title: So What\n", _mpd.Send("listplaylistinfo jazz"));
             _mpd.Send("load jazz");

@@ -20,7 +20,7 @@ namespace FrontDisplay.Tests
         public const int MpdPort = 16600;
         public const string Money = "TestMusic/Rock/Money.mp3";
         public const string Time = "TestMusic/Rock/Time.mp3";
-        public const string SoWhat = "TestMusic/Jazz/So What.flac";
+        public const string SoWhat = "TestMusic/Jazz/Só Whát.flac";
         private readonly string _oldDirectory = Environment.CurrentDirectory;
 
         public string Path { get; private set; }

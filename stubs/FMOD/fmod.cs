@@ -152,7 +152,7 @@ namespace FMOD
             // With MODE.UNICODE the caller hands the UTF-16 bytes of the name as one-byte characters.
             if ((mode & MODE.UNICODE) != 0 && name_or_data.IndexOf('\0') >= 0)
             {
-                name_or_data = Encoding.Unicode.GetString(Encoding.Default.GetBytes(name_or_data));
+                name_or_data = Encoding.Unicode.GetString((Encoding.Default.IsSingleByte ? Encoding.Default : Encoding.GetEncoding(28591)).GetBytes(name_or_data));
             }
 
             if (!File.Exists(name_or_data))

@@ -73,7 +73,7 @@ namespace MPlayer.Core
 			{
 				var bytes = Encoding.Unicode.GetBytes(fileName);
 				// Convert to the wrong codepage
-				fileName = Encoding.Default.GetString(bytes);
+				fileName = (Encoding.Default.IsSingleByte ? Encoding.Default : Encoding.GetEncoding(28591)).GetString(bytes);
 				res = _system.createStream(fileName, MODE._2D | MODE.SOFTWARE | MODE.CREATESTREAM | MODE.UNICODE, ref _sound);
 			}
 			else
