@@ -45,7 +45,12 @@ namespace PlayerHost
                 while ((line = Console.ReadLine()) != null && line != "quit")
                 {
                     var words = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    var number = words.Length > 1 ? int.Parse(words[1]) : 0;
+                    var number = 0;
+                    if (words.Length > 1 && !int.TryParse(words[1], out number))
+                    {
+                        Console.WriteLine("unknown command: {0}", line);
+                        continue;
+                    }
                     switch (words.FirstOrDefault())
                     {
                         case "play": player.Play(); break;
