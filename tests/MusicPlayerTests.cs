@@ -109,6 +109,47 @@ namespace FrontDisplay.Tests
         }
 
         [Fact]
+        public void NextFollowsThePlayingSongWhenSongsBeforeItAreRemoved()
+        {
+            using (var player = MusicFolder.StartPlayer())
+            {
+                player.Playlist.Clear();
+                player.Playlist.AddRange(new[] { MusicFolder.Money, MusicFolder.Time, MusicFolder.SoWhat });
+                player.Seek(1, 0);
+                player.Playlist.RemoveAt(0);
+                Assert.Equal(0, player.CurrentSongPos);
+                player.Next();
+                Assert.Equal(MusicFolder.SoWhat, player.CurrentSong.FileName);
+                player.Stop();
+            }
+        }
+
+        [Fact]
+        public void ASongThatHasPlayedToItsEndIsReleasedWhenTheNextOpens()
+        {
+            using (var fmod = new FmodPlayer(0))
+            {
+                fmod.Play(MusicFolder.Money);
+                fmod.Seek(2);
+                fmod.OpenFile(MusicFolder.Time);
+            }
+        }
+
+        [Fact]
+        public void ADirectoryIsListedAndAddedWithoutASiblingOfTheSameBeginning()
+        {
+            MusicFolder.WriteMp3("TestMusic/Rockabilly/Shoes.mp3", 2, "Carl Perkins", "Blue Suede Shoes", "Dance Album", 1, "Rock");
+            using (var player = MusicFolder.StartPlayer())
+            using (var mpd = new MpdConnection(MusicFolder.MpdPort))
+            {
+                player.Playlist.Clear();
+                Assert.DoesNotContain("Rockabilly", mpd.Send("listall TestMusic/Rock"));
+                mpd.Send("add TestMusic/Rock");
+                Assert.Equal(new[] { MusicFolder.Money, MusicFolder.Time }, player.Playlist.Select(song => song.FileName));
+            }
+        }
+
+        [Fact]
         public void PlayingPastTheEndOfASongGoesOnToTheNext()
         {
             using (var player = MusicFolder.StartPlayer())

@@ -388,11 +388,13 @@ namespace FMOD
             return _stopped ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
+        // As in FMOD, a channel that has ended or been stopped is no longer a valid handle.
         public RESULT stop()
         {
+            var result = Ended ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
             _stopped = true;
             _clock.Stop();
-            return RESULT.OK;
+            return result;
         }
     }
 }

@@ -98,39 +98,43 @@ namespace MPlayer.Core
 
         private void UpdateStatus()
         {
-            if (_currentSound != null)
+            // the timer thread reads the sound that OpenFile disposes and replaces
+            lock (_lockSoundObj)
             {
-                // Обновление позиции
-                int positionMs = _currentSound.Position;
-                int lengthMs = _currentSound.Length;
-
-                if (_position != positionMs)
+                if (_currentSound != null)
                 {
-                    int p = positionMs / 1000;
-                    if (p != _positionInSeconds)
+                    // Обновление позиции
+                    int positionMs = _currentSound.Position;
+                    int lengthMs = _currentSound.Length;
+
+                    if (_position != positionMs)
                     {
-                        _positionInSeconds = p;
+                        int p = positionMs / 1000;
+                        if (p != _positionInSeconds)
+                        {
+                            _positionInSeconds = p;
+                            PositionChanged.Fire(this, new ValueEventArgs<int>(_positionInSeconds));
+                        }
+
+                        _position = positionMs;
+
+                        if (positionMs + TimerTickInterval + CrossFade*1000 >= lengthMs)
+                            PlayingEnded.Fire(this);
+                    }
+
+                    // Обновление состояния
+                    State = _currentSound.State;
+                }
+                else
+                {
+                    if (_positionInSeconds != 0)
+                    {
+                        _positionInSeconds = 0;
                         PositionChanged.Fire(this, new ValueEventArgs<int>(_positionInSeconds));
                     }
 
-                    _position = positionMs;
-
-                    if (positionMs + TimerTickInterval + CrossFade*1000 >= lengthMs)
-                        PlayingEnded.Fire(this);
+                    State = PlayerState.Stopped;
                 }
-
-                // Обновление состояния
-                State = _currentSound.State;
-            }
-            else
-            {
-                if (_positionInSeconds != 0)
-                {
-                    _positionInSeconds = 0;
-                    PositionChanged.Fire(this, new ValueEventArgs<int>(_positionInSeconds));
-                }
-
-                State = PlayerState.Stopped;
             }
         }
 

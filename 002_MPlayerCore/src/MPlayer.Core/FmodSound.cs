@@ -219,17 +219,19 @@ namespace MPlayer.Core
 			if (_isDisposed)
 				return;
 
-			// stop sound from playing
+			// stop sound from playing (a channel that has played to its end is no longer valid)
 			if (_channel != null)
 			{
-				Utility.ErrorCheck(_channel.stop());
+				_channel.stop();
 				_channel = null;
 			}
 
-			// free ressources
+			// free ressources (the finalizer may not throw)
 			if (_sound != null)
 			{
-				Utility.ErrorCheck(_sound.release());
+				RESULT result = _sound.release();
+				if (isDisposing)
+					Utility.ErrorCheck(result);
 				_sound = null;
 			}
 

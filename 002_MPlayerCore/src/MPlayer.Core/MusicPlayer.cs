@@ -136,6 +136,8 @@ namespace MPlayer.Core
                     _fmodPlayer.OpenFile(Playlist[0].FileName);
                     CurrentSong = Playlist[0];
                 }
+                else
+                    _currentSongNum = ((Playlist)_library.Playlist).IndexOf(_currentSong);
 
                 OnPlaylistChanged();
             }

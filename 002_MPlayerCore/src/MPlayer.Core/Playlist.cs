@@ -52,7 +52,7 @@ namespace MPlayer.Core.Database
 				return new ISong[0];
 			}
 
-			return _database.Songs.Where(song => song.FileName.StartsWith(addPattern));
+			return _database.Songs.Where(song => song.FileName == addPattern || song.FileName.StartsWith(addPattern.NormalizePath() + Path.AltDirectorySeparatorChar));
 		}
 
 		#endregion

@@ -438,7 +438,7 @@ namespace Mpd
             else
             {
                 var fileName = GetStringParameter(0);
-                if (_directories != null && _directories.Contains(fileName))
+                if (_musicPlayer.Library.Directories.Any(d => GetDirectoryWithoutDrive(d) == fileName))
                 {
                     fileName = _musicPlayer.Library.Directories.First(d => GetDirectoryWithoutDrive(d) == fileName);
                 }
@@ -999,7 +999,9 @@ namespace Mpd
                     _builder.Append(String.Format("directory: {0}\n", directory));
                 }
 
-                foreach (var song in _musicPlayer.Library.Search(s => GetDirectoryWithoutDrive(Path.GetDirectoryName(s.FileName).NormalizePath()).StartsWith(directory)))
+                // the directory itself and those below it, not a sibling whose name begins the same
+                var prefix = directory == String.Empty ? directory : directory + "/";
+                foreach (var song in _musicPlayer.Library.Search(s => (GetDirectoryWithoutDrive(Path.GetDirectoryName(s.FileName).NormalizePath()) + "/").StartsWith(prefix)))
                 {
                     var dir = GetParentDir(song.FileName);
                     if (!dirs.Contains(dir))

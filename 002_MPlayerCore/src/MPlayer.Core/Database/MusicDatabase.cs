@@ -90,13 +90,15 @@ namespace MPlayer.Core.Database
 
         public int GetSongId(ISong song)
         {
-            return _songs.GetSongId(song);
+            lock (_songs)
+                return _songs.GetSongId(song);
         }
 
         public ISong GetSong(string fileName)
         {
-            if (_songs.Contains(fileName))
-                return _songs[fileName];
+            lock (_songs)
+                if (_songs.Contains(fileName))
+                    return _songs[fileName];
 
             return NullSong.Instance;
         }
