@@ -92,6 +92,7 @@ namespace FrontDisplay.Tests
             Assert.Equal(2, changes);
             Assert.Equal(4, playlist.Count);
             Assert.True(playlist.Remove(Wall));
+            Assert.Equal(3, changes);
             Assert.Equal(new ISong[] { Money, Jazz }, playlist);
             Assert.False(playlist.Remove(Wall));
             playlist.AddRange(new ISong[] { Wall, Jazz });
@@ -104,7 +105,7 @@ namespace FrontDisplay.Tests
             Assert.Equal(0, playlist.IndexOf(Wall));
             playlist.Clear();
             Assert.Equal(0, playlist.Count);
-            Assert.Equal(6, changes);
+            Assert.Equal(7, changes);
         }
 
         [Fact]
@@ -119,6 +120,8 @@ namespace FrontDisplay.Tests
             manager.TimeChanged += (s, e) => events.Add("time " + e.Time.TotalSeconds);
             manager.VolumeChanged += (s, e) => events.Add("volume " + e.Value);
             manager.ErrorRaised += (s, e) => events.Add("error " + e.Error.Message);
+            manager.RandomChanged += (s, e) => events.Add("random " + e.Value);
+            manager.CrossFadeChanged += (s, e) => events.Add("crossfade " + e.Value);
             IMusicPlayer current = null;
             manager.CurrentPlayerChanged += p => current = p;
 
@@ -133,11 +136,13 @@ namespace FrontDisplay.Tests
             manager.Next();
             manager.Seek(42);
             manager.Volume = 30;
+            manager.Random = true;
+            manager.CrossFade = 3;
             second.Fail(new Exception("boom"));
             first.Play();
             manager.Pause(true);
             manager.Seek(2, 5);
-            Assert.Equal(new[] { "state Playing", "song next 1", "time 42", "volume 30", "error boom" }, events);
+            Assert.Equal(new[] { "state Playing", "song next 1", "time 42", "volume 30", "random True", "crossfade 3", "error boom" }, events);
             Assert.Equal(new[] { "Connect", "Play", "Next", "Seek 42", "Pause True", "Seek 2 5" }, second.Calls);
             Assert.Equal(30, manager.Volume);
             Assert.Equal(PlayerState.Playing, manager.State);

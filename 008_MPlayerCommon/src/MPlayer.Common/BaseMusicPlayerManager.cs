@@ -36,11 +36,13 @@ namespace MPlayer.Common
             player.BitrateChanged += PlayerBitrateChanged;
             player.ErrorRaised += PlayerErrorRaised;
             player.PlaylistChanged += PlayerPlaylistChanged;
+            player.RandomChanged += PlayerRandomChanged;
             player.RepeatChanged += PlayerRepeatChanged;
             player.SongChanged += PlayerSongChanged;
             player.StateChanged += PlayerStateChanged;
             player.TimeChanged += PlayerTimeChanged;
             player.VolumeChanged += PlayerVolumeChanged;
+            player.CrossFadeChanged += PlayerCrossFadeChanged;
         }
 
         protected void UninitializePlayer(IMusicPlayer player)
@@ -48,11 +50,13 @@ namespace MPlayer.Common
             player.BitrateChanged -= PlayerBitrateChanged;
             player.ErrorRaised -= PlayerErrorRaised;
             player.PlaylistChanged -= PlayerPlaylistChanged;
+            player.RandomChanged -= PlayerRandomChanged;
             player.RepeatChanged -= PlayerRepeatChanged;
             player.SongChanged -= PlayerSongChanged;
             player.StateChanged -= PlayerStateChanged;
             player.TimeChanged -= PlayerTimeChanged;
             player.VolumeChanged -= PlayerVolumeChanged;
+            player.CrossFadeChanged -= PlayerCrossFadeChanged;
         }
 
         private void PlayerBitrateChanged(object sender, ValueEventArgs<int> e)
@@ -83,6 +87,16 @@ namespace MPlayer.Common
             }
 
             OnPlaylistChanged();
+        }
+
+        private void PlayerRandomChanged(object sender, ValueEventArgs<bool> e)
+        {
+            if (sender != _player)
+            {
+                return;
+            }
+
+            OnRandomChanged(e.Value);
         }
 
         private void PlayerRepeatChanged(object sender, ValueEventArgs<bool> e)
@@ -123,6 +137,16 @@ namespace MPlayer.Common
             }
 
             OnVolumeChanged(e.Value);
+        }
+
+        private void PlayerCrossFadeChanged(object sender, ValueEventArgs<int> e)
+        {
+            if (sender != _player)
+            {
+                return;
+            }
+
+            OnCrossFadeChanged(e.Value);
         }
 
         protected virtual void PlayerStateChanged(object sender, PlayerStateEventArgs e)

@@ -97,6 +97,8 @@ namespace MPlayer.Common
 				result = true;
 				ModifiedDate = DateTime.Now;
 			}
+			if (result)
+				ChangedEventFire();
 			return result;
 		}
 
