@@ -31,7 +31,9 @@ namespace FrontDisplay.Tests
         public void LogsOnlyUpToTheLevel()
         {
             var listener = new MemoryLogListener();
+            var errorsOnly = new MemoryLogListener { LogLevel = LogLevel.Error };
             Logger.Listeners.Add(listener);
+            Logger.Listeners.Add(errorsOnly);
             var level = Logger.Level;
             try
             {
@@ -46,11 +48,13 @@ namespace FrontDisplay.Tests
             {
                 Logger.Level = level;
                 Logger.Listeners.Remove(listener);
+                Logger.Listeners.Remove(errorsOnly);
             }
             Assert.Equal(new[] { "Error e", "Warning w" }, listener.Lines.Take(2));
             Assert.Equal(3, listener.Lines.Count);
             Assert.Contains("outer", listener.Lines[2]);
             Assert.Contains("inner", listener.Lines[2]);
+            Assert.Equal(new[] { "Error e", listener.Lines[2] }, errorsOnly.Lines);
         }
 
         [Fact]
@@ -197,9 +201,11 @@ namespace FrontDisplay.Tests
         {
             Assert.True("user.name@mail.example.org".IsValidEmailAddress());
             Assert.True("a@b.cz".IsValidEmailAddress());
+            Assert.True("first_name+logs@example.photography".IsValidEmailAddress());
             Assert.False("user@@example.com".IsValidEmailAddress());
             Assert.False("user@example".IsValidEmailAddress());
             Assert.False(((string)null).IsValidEmailAddress());
+            Assert.Throws<ArgumentException>(() => new EmailLogListener("display@example.com", "nobody"));
         }
 
         [Fact]

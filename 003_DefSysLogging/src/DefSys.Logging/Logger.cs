@@ -81,7 +81,7 @@ namespace Def.Log
         {
             foreach (var logListener in Listeners)
             {
-                if (logLevel <= Level)
+                if (logLevel <= Level && (logListener.LogLevel == null || logLevel <= logListener.LogLevel))
                 {
                     logListener.Write(text, logLevel);
                 }

@@ -86,7 +86,8 @@ namespace Def.Log
 
 	    private static void CheckEmail(string email)
 	    {
-            email.IsValidEmailAddress();
+            if (!email.IsValidEmailAddress())
+                throw new ArgumentException(String.Format("'{0}' is not a valid e-mail address.", email), "email");
 	    }
 
 		private bool _enabled = true;

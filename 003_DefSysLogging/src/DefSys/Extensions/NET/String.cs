@@ -17,7 +17,7 @@ namespace System
 			if (email == null)
 				return false;
 
-			return Regex.IsMatch(email, @"^[-a-zA-Z0-9][-.a-zA-Z0-9]*@[-.a-zA-Z0-9]+(\.[-.a-zA-Z0-9]+)*\.(com|edu|info|gov|int|mil|net|org|biz|name|museum|coop|aero|pro|[a-zA-Z]{2})$",
+			return Regex.IsMatch(email, @"^[-a-zA-Z0-9_+][-.a-zA-Z0-9_+]*@[-.a-zA-Z0-9]+(\.[-.a-zA-Z0-9]+)*\.(com|edu|info|gov|int|mil|net|org|biz|name|museum|coop|aero|pro|[a-zA-Z]{2,})$",
 				RegexOptions.IgnorePatternWhitespace);
 		}
 
