@@ -87,11 +87,13 @@ namespace FrontDisplay.Tests
         {
             _client.Connect();
             var playlist = _client.Playlist;
+            Assert.Equal(2, playlist.Count);
             Assert.Equal(new[] { "Time", "So What" }, playlist.Select(song => song.Title));
             playlist.Add(MusicFolder.Money);
             playlist.AddRange(new[] { MusicFolder.Money, MusicFolder.Time });
             _events.WaitFor("playlist");
             Assert.Equal(5, _server.Playlist.Count);
+            Assert.Equal(5, playlist.Count);
             Assert.Equal("Money", playlist[2].Title);
             Assert.True(playlist.Contains(_server.Playlist[3]));
             playlist.RemoveRange(new[] { 0, 3 });
@@ -111,6 +113,7 @@ namespace FrontDisplay.Tests
             var library = _client.Library;
             Assert.Equal(new[] { "Money", "Time" }, library.Search(new SearchInfo { Artist = "pink" }).Select(song => song.Title));
             Assert.Equal(new[] { "Miles Davis", "Pink Floyd" }, library.SearchTags(TagItem.Artist, SearchInfo.Empty));
+            Assert.Equal(new[] { "Kind of Blue" }, library.SearchTags(TagItem.Album, new SearchInfo { Artist = "Miles Davis" }));
             Assert.Equal(new[] { "Jazz" }, library.SearchTags(TagItem.Genre, song => song.Artist == "Miles Davis"));
             Assert.Equal(3, library.Songs.Count);
             Assert.Equal(new[] { "So What" }, library.Search(song => song.Album == "Kind of Blue").Select(song => song.Title));

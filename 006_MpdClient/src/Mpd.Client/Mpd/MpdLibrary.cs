@@ -35,7 +35,14 @@ namespace Mpd
         {
             var tagList = new List<string>();
 
-            var response = _mpdClient.Mpd.SendCommandWithLongResponse("list " + tag.ToString().ToLowerInvariant());
+            var sb = new StringBuilder("list " + tag.ToString().ToLowerInvariant());
+            foreach (var data in search.Data)
+            {
+                if (!string.IsNullOrEmpty(data.Value))
+                    sb.Append(string.Format(" {0} \"{1}\"", data.Key, MpdClient.EscapeArgument(data.Value)));
+            }
+
+            var response = _mpdClient.Mpd.SendCommandWithLongResponse(sb.ToString());
 
             foreach (var song in response.Split('\n'))
             {

@@ -52,7 +52,7 @@ namespace Mpd
 
         public int Count
         {
-            get { return _list.Count; }
+            get { return Enumerable.Count(this); }
         }
 
         // A stored playlist (with a Name) is edited with the playlist* commands, the current one without.
