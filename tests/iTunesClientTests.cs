@@ -52,6 +52,9 @@ namespace FrontDisplay.Tests
                 client.Pause();
                 _events.WaitFor("state Paused");
                 client.Pause(true);
+                System.Threading.Thread.Sleep(600);
+                Assert.Equal(PlayerState.Paused, client.State);
+                client.Pause(false);
                 _events.WaitFor("state Playing");
                 client.Previous();
                 _events.WaitFor("song 0 Time");

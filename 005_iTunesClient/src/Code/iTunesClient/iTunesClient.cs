@@ -168,9 +168,10 @@ namespace iTunesClient
 
             if(_iTunes.PlayerState == ITPlayerState.ITPlayerStatePlaying)
             {
-                Pause();
+                if (state)
+                    Pause();
             }
-            else
+            else if (!state)
             {
                 Play();    
             }

@@ -133,9 +133,9 @@ namespace WinampClient
         {
             switch (State)
             {
-                case PlayerState.Playing: Pause();
+                case PlayerState.Playing: if (state) Pause();
                 return;
-                case PlayerState.Paused: Play();
+                case PlayerState.Paused: if (!state) Play();
                 return;
             }
         }
