@@ -137,11 +137,20 @@ namespace FrontDisplay
 
         public static BitmapSource LoadBitmap(System.Drawing.Bitmap source)
         {
-            return PInvoke.Imaging.CreateBitmapSourceFromHBitmap(
-                source.GetHbitmap(),
-                IntPtr.Zero,
-                System.Windows.Int32Rect.Empty,
-                BitmapSizeOptions.FromEmptyOptions());
+            // the GDI bitmap is copied into the bitmap source and then deleted
+            var hBitmap = source.GetHbitmap();
+            try
+            {
+                return PInvoke.Imaging.CreateBitmapSourceFromHBitmap(
+                    hBitmap,
+                    IntPtr.Zero,
+                    System.Windows.Int32Rect.Empty,
+                    BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                NativeMethods.WinApi.DeleteObject(hBitmap);
+            }
         }
     }
 }

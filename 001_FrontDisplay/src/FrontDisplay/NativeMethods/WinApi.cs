@@ -57,6 +57,9 @@ namespace FrontDisplay.NativeMethods
         [DllImport("user32.dll")]
         private static extern bool ExitWindowsEx(ExitWindows flags, int reason);
 
+        [DllImport("gdi32.dll")]
+        public static extern bool DeleteObject(IntPtr hObject);
+
         [DllImport("kernel32.dll")]
         private static extern IntPtr GetCurrentProcess();
 

@@ -105,7 +105,8 @@ namespace FrontDisplay
         {
             if (Registered)
             {
-                Unregister();
+                // only the native registration: the finalizer thread may neither touch the window nor throw
+                WinApi.UnregisterHotKey(_windowHandle, _id);
             }
         }
 

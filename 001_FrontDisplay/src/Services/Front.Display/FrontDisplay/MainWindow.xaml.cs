@@ -92,7 +92,7 @@ namespace FrontDisplay
                 WindowStartupLocation = WindowStartupLocation.CenterScreen;
             }
 
-            Cursor = Global.Config.IsShowMouseCursor ? System.Windows.Input.Cursors.None : System.Windows.Input.Cursors.Arrow;
+            Cursor = Global.Config.IsShowMouseCursor ? System.Windows.Input.Cursors.Arrow : System.Windows.Input.Cursors.None;
 
             ShowInTaskbar = true;
 
