@@ -91,6 +91,11 @@ namespace FrontDisplay.Tests
         [Fact]
         public void EmailListenerSendsToTheConfiguredServer()
         {
+            // a listener as configured, without the pause that a failed mail of an earlier test leaves
+            var configured = Logger.Listeners.OfType<EmailLogListener>().Single();
+            var email = new EmailLogListener(configured.FromEmail, configured.ToEmail, configured.Subject) { SmtpServer = configured.SmtpServer, LogLevel = configured.LogLevel };
+            Logger.Listeners.Remove(configured);
+            Logger.Listeners.Add(email);
             var server = new TcpListener(IPAddress.Loopback, 25);
             server.Start();
             string mail = null;
@@ -105,6 +110,8 @@ namespace FrontDisplay.Tests
             finally
             {
                 server.Stop();
+                Logger.Listeners.Remove(email);
+                Logger.Listeners.Add(configured);
             }
             Assert.Contains("disk almost full", mail);
             Assert.DoesNotContain("not mailed", mail);
