@@ -52,7 +52,8 @@ namespace MPlayer.Core.Database
 				return new ISong[0];
 			}
 
-			return _database.Songs.Where(song => song.FileName == addPattern || song.FileName.StartsWith(addPattern.NormalizePath() + Path.AltDirectorySeparatorChar));
+			string below = addPattern.NormalizePath() + Path.AltDirectorySeparatorChar;
+			return _database.Songs.Where(song => song.FileName == addPattern || song.FileName.StartsWith(below));
 		}
 
 		#endregion

@@ -438,9 +438,10 @@ namespace Mpd
             else
             {
                 var fileName = GetStringParameter(0);
-                if (_musicPlayer.Library.Directories.Any(d => GetDirectoryWithoutDrive(d) == fileName))
+                var directory = _musicPlayer.Library.Directories.FirstOrDefault(d => GetDirectoryWithoutDrive(d) == fileName);
+                if (directory != null)
                 {
-                    fileName = _musicPlayer.Library.Directories.First(d => GetDirectoryWithoutDrive(d) == fileName);
+                    fileName = directory;
                 }
                 _filesToPlayList.Add(fileName);
             }

@@ -20,11 +20,7 @@ namespace Mpd
         {
             var sb = new StringBuilder();
             sb.Append("search");
-            foreach (var data in search.Data)
-            {
-                if (!string.IsNullOrEmpty(data.Value))
-                    sb.Append(string.Format(" {0} \"{1}\"", data.Key, MpdClient.EscapeArgument(data.Value)));
-            }
+            sb.Append(SearchArguments(search));
 
             var response = _mpdClient.Mpd.SendCommandWithLongResponse(sb.ToString());
 
@@ -35,14 +31,7 @@ namespace Mpd
         {
             var tagList = new List<string>();
 
-            var sb = new StringBuilder("list " + tag.ToString().ToLowerInvariant());
-            foreach (var data in search.Data)
-            {
-                if (!string.IsNullOrEmpty(data.Value))
-                    sb.Append(string.Format(" {0} \"{1}\"", data.Key, MpdClient.EscapeArgument(data.Value)));
-            }
-
-            var response = _mpdClient.Mpd.SendCommandWithLongResponse(sb.ToString());
+            var response = _mpdClient.Mpd.SendCommandWithLongResponse("list " + tag.ToString().ToLowerInvariant() + SearchArguments(search));
 
             foreach (var song in response.Split('\n'))
             {
@@ -106,6 +95,18 @@ namespace Mpd
         public override ICollection<string> Directories
         {
             get { return GetValues("listall", "directory").ToList(); }
+        }
+
+        // The tag/value pairs of a search as MPD arguments.
+        private static string SearchArguments(SearchInfo search)
+        {
+            var sb = new StringBuilder();
+            foreach (var data in search.Data)
+            {
+                if (!string.IsNullOrEmpty(data.Value))
+                    sb.Append(string.Format(" {0} \"{1}\"", data.Key, MpdClient.EscapeArgument(data.Value)));
+            }
+            return sb.ToString();
         }
 
         private IEnumerable<string> GetValues(string command, string key)
