@@ -114,20 +114,20 @@ namespace MPlayer.Common
         {
             bool match = true;
 
-            foreach (var xx in _data)
+            foreach (var pair in _data)
             {
-                if (xx.Key == TagItem.Any)
+                if (pair.Key == TagItem.Any)
                 {
                     bool found = false;
                     foreach (TagItem tag in Enum.GetValues(typeof(TagItem)))
                     {
-                        found = found || IsContains(song.GetSongTag(tag), xx.Value);
+                        found = found || IsContains(song.GetSongTag(tag), pair.Value);
                     }
                     match = match && found;
                     continue;
                 }
                 match = match &&
-                    IsContains(song.GetSongTag(xx.Key), xx.Value);
+                    IsContains(song.GetSongTag(pair.Key), pair.Value);
             }
             return match;
         }
