@@ -39,7 +39,7 @@ namespace MPlayer.Core
         [method: MethodImpl(MethodImplOptions.Synchronized)]
         public event EventHandler PlayingEnded;
 
-        public unsafe FmodPlayer(int driverId)
+        public FmodPlayer(int driverId)
         {
             _output = new Output();
             _lockSoundObj = new object();
@@ -65,7 +65,7 @@ namespace MPlayer.Core
                 if ((caps & CAPS.HARDWARE_EMULATED) == CAPS.HARDWARE_EMULATED)
                 {
                     Def.Log.Logger.Warning("'Acceleration' slider set to off! This is really bad for latency!");
-                    Utility.ErrorCheck(_system.setDSPBufferSize((uint)1024, 10));
+                    Utility.ErrorCheck(_system.setDSPBufferSize(1024, 10));
                 }
 
                 string name = FmodHelper.GetOutputName(_system, driverId);

@@ -22,7 +22,7 @@ namespace MPlayer.Core
 
 		#endregion
 
-		#region Public Daya
+		#region Public Data
 
 		/// <summary>
 		///   Gets the song info.
@@ -45,7 +45,7 @@ namespace MPlayer.Core
 					            		Genre = reader.getGenre(),
 					            		Comment = reader.getComment(),
 					            		FileName = _fileName,
-					            		Time = new TimeSpan(Length*10000L)
+					            		Time = new TimeSpan(Length*TimeSpan.TicksPerMillisecond)
 					            	};
 				}
 

@@ -22,7 +22,7 @@ namespace MPlayer.Core
             }
         }
 
-        public unsafe FmodTagReader()
+        public FmodTagReader()
         {
             _lockSoundObj = new object();
 

@@ -17,7 +17,7 @@ namespace MPlayer.Core
 	{
 		#region Private Fields
 
-		private readonly MusicDatabase _database = new MusicDatabase();
+		private readonly MusicDatabase _database;
 		private bool _isDisposed;
 
 		#endregion
