@@ -1029,11 +1029,7 @@ namespace Mpd
                     _builder.Append(String.Format("directory: {0}\n", dir));
                 }
 
-                var localDir = directory;
-
-                Func<ISong, bool> f = (s => GetDirectoryWithoutDrive(Path.GetDirectoryName(s.FileName).NormalizePath()) == localDir);
-
-                foreach (var song in _musicPlayer.Library.Search(f))
+                foreach (var song in _musicPlayer.Library.Search(s => GetDirectoryWithoutDrive(Path.GetDirectoryName(s.FileName).NormalizePath()) == directory))
                 {
                     GetSongInfo(song, isExtendedInfo);
                 }

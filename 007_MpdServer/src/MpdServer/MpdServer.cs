@@ -10,7 +10,7 @@ namespace Mpd
 {
     public sealed class MpdServer : IDisposable
     {
-        private const int MaxCommmandLength = 512;
+        private const int MaxCommandLength = 512;
 
         private readonly DateTime _startupTime = DateTime.Now;
         private readonly MpdStats _stats = new MpdStats();
@@ -120,7 +120,7 @@ namespace Mpd
 
             var mpdCommandParser = new MpdCommandParser(this, _musicPlayer, stream);
 
-            var commandBytes = new byte[MaxCommmandLength];
+            var commandBytes = new byte[MaxCommandLength];
             int commandPosition = 0;
 
             stream.ReadTimeout = 60000;
@@ -152,12 +152,12 @@ namespace Mpd
                             // Copy to the command
                             commandBytes[commandPosition] = bytes[i];
                             commandPosition++;
-                            if (commandPosition >= MaxCommmandLength)
+                            if (commandPosition >= MaxCommandLength)
                             {
                                 // Too much bytes in this command
                                 commandPosition = 0;
                                 SendErrorToClient(
-                                    string.Format("Command exceeds max length ({0})", MaxCommmandLength),
+                                    string.Format("Command exceeds max length ({0})", MaxCommandLength),
                                     stream);
                             }
                         }
