@@ -21,7 +21,7 @@ namespace Mpd
         private IMusicLibrary _library;
         private IPlaylist _playList;
 
-        private Configuration Config = new Configuration();
+        private Configuration _config = new Configuration();
 
         #endregion
 
@@ -55,14 +55,14 @@ namespace Mpd
         {
             Initialize();
 
-            Config = new Configuration();
+            _config = new Configuration();
 
             var config = AppConfiguration.GetConfig();
             if (config != null)
             {
-                Config.IpAddress = config.IpAddress;
-                Config.Port = config.Port;
-                Config.Password = config.Password;
+                _config.IpAddress = config.IpAddress;
+                _config.Port = config.Port;
+                _config.Password = config.Password;
             }
         }
 
@@ -70,8 +70,8 @@ namespace Mpd
         {
             Initialize();
 
-            Config.IpAddress = server;
-            Config.Port = port;
+            _config.IpAddress = server;
+            _config.Port = port;
         }
 
         private void Initialize()
@@ -105,14 +105,14 @@ namespace Mpd
             if (IsConnected)
                 return;
 
-            _mpd = new Mpd(Config.IpAddress, Config.Port);
+            _mpd = new Mpd(_config.IpAddress, _config.Port);
 
             _timer = new System.Threading.Timer(this.TimerTick);
-            _timer.Change(_updateTimerPeriod, -1);
+            _timer.Change(_updateTimerPeriod, Timeout.Infinite);
 
-            if (!string.IsNullOrEmpty(Config.Password))
+            if (!string.IsNullOrEmpty(_config.Password))
             {
-                this.SetPassword(Config.Password);
+                this.SetPassword(_config.Password);
             }
 
             this.UpdateStatus();
@@ -127,7 +127,7 @@ namespace Mpd
 
             if(_timer != null)
             {
-                _timer.Change(_updateTimerPeriod, -1);
+                _timer.Change(_updateTimerPeriod, Timeout.Infinite);
             }
         }
 

@@ -33,9 +33,9 @@ namespace Mpd
 
             var response = _mpdClient.Mpd.SendCommandWithLongResponse("list " + tag.ToString().ToLowerInvariant() + SearchArguments(search));
 
-            foreach (var song in response.Split('\n'))
+            foreach (var line in response.Split('\n'))
             {
-                var kv = new KeyValue(song);
+                var kv = new KeyValue(line);
                 if ((string.Compare(kv.Key, tag.ToString(), StringComparison.OrdinalIgnoreCase) == 0))
                 {
                     tagList.Add(kv.Value);

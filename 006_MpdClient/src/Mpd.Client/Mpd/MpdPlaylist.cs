@@ -13,20 +13,20 @@ namespace Mpd
 
         private List<ISong> _list = new List<ISong>();
         private DateTime _modifiedDate;
-        private MpdClient _mpd;
+        private MpdClient _mpdClient;
 
         #endregion
 
         public MpdPlaylist(MpdClient mpdClient)
         {
-            this._mpd = mpdClient;
+            this._mpdClient = mpdClient;
         }
 
         #region IPlaylist Members
 
         public IEnumerator<ISong> GetEnumerator()
         {
-            var result = _mpd.SendCommandWithResponse(Command("playlistinfo", "listplaylistinfo"));
+            var result = _mpdClient.SendCommandWithResponse(Command("playlistinfo", "listplaylistinfo"));
 
             _list.Clear();
             _list.AddRange(MpdSong.GetSongListFromServerResponse(result));
@@ -68,12 +68,12 @@ namespace Mpd
 
         public void Add(ISong song)
         {
-            _mpd.SendCommand(AddCommand(song.FileName));
+            _mpdClient.SendCommand(AddCommand(song.FileName));
         }
 
         public void Add(string uri)
         {
-            _mpd.SendCommand(AddCommand(uri));
+            _mpdClient.SendCommand(AddCommand(uri));
         }
 
         public void AddRange(IEnumerable<ISong> songs)
@@ -81,12 +81,12 @@ namespace Mpd
             if (songs == null)
                 return;
 
-            _mpd.SendCommandList(songs.Select(song => AddCommand(song.FileName)));
+            _mpdClient.SendCommandList(songs.Select(song => AddCommand(song.FileName)));
         }
 
         public void AddRange(IEnumerable<string> uris)
         {
-            _mpd.SendCommandList(uris.Select(AddCommand));
+            _mpdClient.SendCommandList(uris.Select(AddCommand));
         }
 
         public bool Remove(ISong song)
@@ -114,12 +114,12 @@ namespace Mpd
                 fix++;
             }
 
-            _mpd.SendCommandList(list.Select(id => Command("delete", "playlistdelete") + " " + id));
+            _mpdClient.SendCommandList(list.Select(id => Command("delete", "playlistdelete") + " " + id));
         }
 
         public void Clear()
         {
-            _mpd.SendCommand(Command("clear", "playlistclear"));
+            _mpdClient.SendCommand(Command("clear", "playlistclear"));
         }
 
         public bool Contains(ISong item)

@@ -23,11 +23,11 @@ namespace Mpd
                 throw new ArgumentNullException("responseString");
             }
 
-            var sv = responseString.Split('\n');
+            var lines = responseString.Split('\n');
 
-            foreach (var svalue in sv)
+            foreach (var line in lines)
             {
-                var kv = new KeyValue(svalue);
+                var kv = new KeyValue(line);
 
                 switch (kv.Key)
                 {
@@ -74,12 +74,12 @@ namespace Mpd
         {
             var songList = new List<ISong>();
 
-            var ss = responseString.Split('\n');
+            var lines = responseString.Split('\n');
 
             Song song = new Song();
-            foreach(var s in ss)
+            foreach(var line in lines)
             {
-                var kv = new KeyValue(s);
+                var kv = new KeyValue(line);
 
                 switch(kv.Key)
                 {

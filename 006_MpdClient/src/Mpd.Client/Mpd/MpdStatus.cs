@@ -56,10 +56,10 @@ namespace Mpd
             UpdatingDB = 0;
             Error = string.Empty;
 
-            var sv = responseValue.Split('\n');
-            foreach(var s in sv)
+            var lines = responseValue.Split('\n');
+            foreach(var line in lines)
             {
-                var kv = new KeyValue(s);
+                var kv = new KeyValue(line);
                 switch(kv.Key)
                 {
                     case "volume":
