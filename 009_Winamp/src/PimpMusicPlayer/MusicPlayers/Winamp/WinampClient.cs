@@ -200,7 +200,7 @@ namespace WinampClient
         {
             if (_timer != null)
             {
-                _timer.Change(-1, -1);
+                _timer.Change(Timeout.Infinite, Timeout.Infinite);
                 _timer.Dispose();
                 _timer = null;
             }
@@ -219,14 +219,14 @@ namespace WinampClient
         public override void Connect()
         {
             _timer = new Timer(TimerTick);
-            _timer.Change(_updateTimerPeriod, -1);
+            _timer.Change(_updateTimerPeriod, Timeout.Infinite);
             IsConnected = true;
         }
 
         public override void Disconnect()
         {
             IsConnected = false;
-            if (_timer != null) _timer.Change(-1, -1);
+            if (_timer != null) _timer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         #endregion
@@ -242,7 +242,7 @@ namespace WinampClient
         private void TimerTick(Object state)
         {
             UpdateStatus();
-            if (_timer != null) _timer.Change(_updateTimerPeriod, -1);
+            if (_timer != null) _timer.Change(_updateTimerPeriod, Timeout.Infinite);
         }
 
         #endregion
@@ -253,40 +253,40 @@ namespace WinampClient
         {
             try
             {
-                var st = WinampApi.GetStatus();
+                var status = WinampApi.GetStatus();
 
-                if (!_status.Equals(st))
+                if (!_status.Equals(status))
                 {
-                    if (_status.SongId != st.SongId)
+                    if (_status.SongId != status.SongId)
                     {
                         UpdateCurrentSong();
                     }
-                    if (_status.State != st.State)
+                    if (_status.State != status.State)
                     {
-                        State = st.State;
+                        State = status.State;
                     }
-                    if (!_status.ElapsedTime.Equals(st.ElapsedTime))
+                    if (!_status.ElapsedTime.Equals(status.ElapsedTime))
                     {
-                        OnTimeChanged(TimeSpan.FromMilliseconds(st.ElapsedTime));
+                        OnTimeChanged(TimeSpan.FromMilliseconds(status.ElapsedTime));
                     }
-                    if (_status.Random != st.Random)
+                    if (_status.Random != status.Random)
                     {
-                        OnRandomChanged(st.Random);
+                        OnRandomChanged(status.Random);
                     }
-                    if (_status.Repeat != st.Repeat)
+                    if (_status.Repeat != status.Repeat)
                     {
-                        OnRepeatChanged(st.Repeat);
+                        OnRepeatChanged(status.Repeat);
                     }
-                    if (_status.Volume != st.Volume)
+                    if (_status.Volume != status.Volume)
                     {
-                        OnVolumeChanged(st.Volume);
+                        OnVolumeChanged(status.Volume);
                     }
-                    if (_status.Bitrate != st.Bitrate)
+                    if (_status.Bitrate != status.Bitrate)
                     {
-                        OnBitrateChanged(st.Bitrate);
+                        OnBitrateChanged(status.Bitrate);
                     }
 
-                    _status = st;
+                    _status = status;
                 }
             }
             catch (Exception ex)
@@ -507,7 +507,7 @@ namespace WinampClient
             int position = value.IndexOf('\0');
             if (position >= 0)
             {
-                return value.Substring(0, value.IndexOf('\0'));
+                return value.Substring(0, position);
             }
         }
         return value;
