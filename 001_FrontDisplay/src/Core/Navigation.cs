@@ -44,7 +44,7 @@ namespace FrontDisplay
             {
                 _timer = new DispatcherTimer();
                 _timer.Tick += TimerTick;
-                _timer.Interval = new System.TimeSpan(200000); //0,02 секунду - стандартный кадр в анимации
+                _timer.Interval = System.TimeSpan.FromMilliseconds(Animation.TimerInterval); //0,02 секунду - стандартный кадр в анимации
             }
             if (!_timer.IsEnabled)
             {

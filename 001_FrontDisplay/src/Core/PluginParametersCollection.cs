@@ -24,7 +24,7 @@ namespace FrontDisplay
                 }
             }
 
-            Def.Localization.CultureChanged += new System.Action<System.Globalization.CultureInfo>(LocalizationCultureChanged);
+            Def.Localization.CultureChanged += LocalizationCultureChanged;
         }
 
         private void LocalizationCultureChanged(System.Globalization.CultureInfo cultureInfo)

@@ -9,7 +9,6 @@ using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-using PInvoke = System.Windows.Interop;
 
 namespace FrontDisplay
 {
@@ -26,11 +25,11 @@ namespace FrontDisplay
 
         public static Color Lighter(this Color color)
         {
-            var darkColor = color;
-            darkColor.R = (byte)Math.Min(darkColor.R * 1.5, 255);
-            darkColor.G = (byte)Math.Min(darkColor.G * 1.5, 255);
-            darkColor.B = (byte)Math.Min(darkColor.B * 1.5, 255);
-            return darkColor;
+            var lightColor = color;
+            lightColor.R = (byte)Math.Min(lightColor.R * 1.5, 255);
+            lightColor.G = (byte)Math.Min(lightColor.G * 1.5, 255);
+            lightColor.B = (byte)Math.Min(lightColor.B * 1.5, 255);
+            return lightColor;
         }
 
         public static void InvokedCall(this DispatcherObject control, Action action)
@@ -141,7 +140,7 @@ namespace FrontDisplay
             var hBitmap = source.GetHbitmap();
             try
             {
-                return PInvoke.Imaging.CreateBitmapSourceFromHBitmap(
+                return Imaging.CreateBitmapSourceFromHBitmap(
                     hBitmap,
                     IntPtr.Zero,
                     System.Windows.Int32Rect.Empty,

@@ -12,7 +12,7 @@ namespace FrontDisplay
         public bool NextStep(Control oldControl, Control newControl)
         {
             double left = (double)newControl.GetValue(Canvas.LeftProperty);
-            left -= newControl.Width * 0.04;
+            left -= newControl.Width * Animation.AnimationStep;
             if (left <= 0) left = 0;
 
             oldControl.SetValue(Canvas.LeftProperty, left - oldControl.Width);

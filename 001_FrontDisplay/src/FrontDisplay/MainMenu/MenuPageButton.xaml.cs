@@ -30,15 +30,14 @@ namespace FrontDisplay
                 ContentLabel.Content = plugin.MenuButton;
             }
 
-            var buttonControl = plugin.PageControl;
-            PreviewMouseLeftButtonDown += (d, e) => Navigation.Navigate(buttonControl);
+            var pageControl = plugin.PageControl;
+            PreviewMouseLeftButtonDown += (d, e) => Navigation.Navigate(pageControl);
 
             _menuItem = new MenuItem()
                 {
                     Header = plugin.Title
                 };
-            var control = plugin.PageControl;
-            _menuItem.Click += (d, e) => Navigation.Navigate(control);
+            _menuItem.Click += (d, e) => Navigation.Navigate(pageControl);
             contextMenu.Items.Insert(0, _menuItem);
         }
 

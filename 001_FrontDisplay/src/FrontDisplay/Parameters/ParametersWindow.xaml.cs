@@ -80,7 +80,7 @@ namespace FrontDisplay
 
             Loaded += ParametersWindowLoaded;
 
-            _pluginsParamenterControls = new PluginParametersCollection(MainWindow.Plugins, TabControl);
+            _pluginsParameterControls = new PluginParametersCollection(MainWindow.Plugins, TabControl);
         }
 
         private void ParametersWindowLoaded(object sender, RoutedEventArgs e)
@@ -88,7 +88,7 @@ namespace FrontDisplay
             ApplyButton.IsEnabled = false;
         }
 
-        private PluginParametersCollection _pluginsParamenterControls;
+        private PluginParametersCollection _pluginsParameterControls;
 
         private void EditsChanged(object sender, RoutedEventArgs e)
         {
@@ -147,7 +147,7 @@ namespace FrontDisplay
                     Global.Config.Theme = ((ComboBoxItem)ThemeComboBox.SelectedItem).Content.ToString();
                 }
             }
-            _pluginsParamenterControls.SaveConfig();
+            _pluginsParameterControls.SaveConfig();
             Global.Config.Save();
         }
 

@@ -25,8 +25,8 @@ namespace FrontDisplay
 
         void ClockCurrentTimeInvalidated(object sender, EventArgs e)
         {
-            var color = ColorChanged;
-            if (color != null) color(this, EventArgs.Empty);
+            var handler = ColorChanged;
+            if (handler != null) handler(this, EventArgs.Empty);
         }
     }
 }

@@ -12,7 +12,7 @@ namespace FrontDisplay
         public bool NextStep(Control oldControl, Control newControl)
         {
             var left = (double) newControl.GetValue(Canvas.LeftProperty);
-            left += newControl.Width*0.04;
+            left += newControl.Width*Animation.AnimationStep;
             if (left >= 0)
             {
                 left = 0;
@@ -32,7 +32,7 @@ namespace FrontDisplay
 
         public bool NextStep(Control oldControl, Control newControl)
         {
-            double opacity = oldControl.Opacity - 0.04;
+            double opacity = oldControl.Opacity - Animation.AnimationStep;
             if (opacity <= 0)
             {
                 opacity = 0;

@@ -32,8 +32,7 @@ namespace FrontDisplay.Music
                 this.InvokedCall(PlayerChanged, sender);
             };
             PlaylistChanged();
-            Playlist.SelectionChanged +=
-                new System.Windows.Controls.SelectionChangedEventHandler(PlaylistSelectionChanged);
+            Playlist.SelectionChanged += PlaylistSelectionChanged;
         }
 
         void PlayerChanged(MPlayer.Common.IMusicPlayer player)

@@ -14,12 +14,12 @@ namespace FrontDisplay
         public bool NextStep(Control oldControl, Control newControl)
         {
             double top = (double)newControl.GetValue(Canvas.TopProperty);
-            top -= 0.04 * newControl.Height;
+            top -= Animation.AnimationStep * newControl.Height;
             if (top <= 0)
             {
                 top = 0;
             }
-            oldControl.SetValue(Canvas.TopProperty, (double)(top - oldControl.Height));
+            oldControl.SetValue(Canvas.TopProperty, top - oldControl.Height);
             newControl.SetValue(Canvas.TopProperty, top);
             return (top > 0);
         }

@@ -17,7 +17,7 @@ namespace FrontDisplay.Power
             RestartImage.Source = Utility.LoadBitmap(Properties.Resources.Reboot);
             SleepImage.Source = Utility.LoadBitmap(Properties.Resources.Standby);
             ShutdownImage.Source = Utility.LoadBitmap(Properties.Resources.Shutdown);
-            this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(PowerPageIsVisibleChanged);
+            this.IsVisibleChanged += PowerPageIsVisibleChanged;
         }
 
         private void PowerPageIsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)

@@ -58,10 +58,10 @@ namespace FrontDisplay.Weather
             }
             try
             {
-                var xmlDoc1 = new XmlDocument { XmlResolver = null };
-                xmlDoc1.LoadXml(e.Result);
-                if (xmlDoc1.DocumentElement == null) return;
-                foreach (XmlNode node in xmlDoc1.DocumentElement.ChildNodes)
+                var xmlDoc = new XmlDocument { XmlResolver = null };
+                xmlDoc.LoadXml(e.Result);
+                if (xmlDoc.DocumentElement == null) return;
+                foreach (XmlNode node in xmlDoc.DocumentElement.ChildNodes)
                 {
                     if (node.Name != "loc") continue;
                     CityList.Items.Add(new City(node));

@@ -21,7 +21,7 @@ namespace FrontDisplay.Music
         private readonly List<Border> _barsL = new List<Border>();
         private readonly List<Border> _barsR = new List<Border>();
 
-        private readonly DispatcherTimer _specturmTimer;
+        private readonly DispatcherTimer _spectrumTimer;
 
         public MusicPlugin Music { get; private set; }
 
@@ -54,16 +54,16 @@ namespace FrontDisplay.Music
 
             CurrentPlayerChanged(Music.Player);
 
-            _specturmTimer = new DispatcherTimer
+            _spectrumTimer = new DispatcherTimer
             {
                 Interval = TimeSpan.FromMilliseconds(SpectrumTimerUpdateInterval),
             };
-            _specturmTimer.Tick += SpecturmTimerTick;
+            _spectrumTimer.Tick += SpectrumTimerTick;
 
             IsVisibleChanged += MusicPageIsVisibleChanged;
         }
 
-        private void SpecturmTimerTick(object sender, EventArgs e)
+        private void SpectrumTimerTick(object sender, EventArgs e)
         {
             var info = Music.Player.GetSpectrumInfo(SpectrumDataSize);
             if (info != null)
@@ -76,11 +76,11 @@ namespace FrontDisplay.Music
         {
             if ((bool)e.NewValue)
             {
-                _specturmTimer.Start();
+                _spectrumTimer.Start();
             }
             else
             {
-                _specturmTimer.Stop();
+                _spectrumTimer.Stop();
             }
         }
 

@@ -4,7 +4,7 @@ namespace FrontDisplay
 	{
 		public const int TimerInterval = 20;
 		public const int AnimationDuration = 500;
-		public const double AnimationStep = 20.0/500.0;
+		public const double AnimationStep = (double)TimerInterval/AnimationDuration;
 
 		public static readonly IAnimation MoveRight = new MoveRightAnimation();
 		public static readonly IAnimation MoveLeft = new MoveLeftAnimation();

@@ -119,7 +119,7 @@ namespace FrontDisplay.Controls
 
             _animationTimer = new DispatcherTimer();
             _animationTimer.Tick += ScrollTimerTick;
-            _animationTimer.Interval = TimeSpan.FromMilliseconds(20);
+            _animationTimer.Interval = TimeSpan.FromMilliseconds(Animation.TimerInterval);
 
             Loaded += ControlLoaded;
             Unloaded += ControlUnloaded;
@@ -188,7 +188,7 @@ namespace FrontDisplay.Controls
         {
             if (_isMoveLeft)
             {
-                _offset -= ControlWidth * 0.04;
+                _offset -= ControlWidth * Animation.AnimationStep;
                 if (_offset <= -ControlWidth)
                 {
                     CurrentItem -= 1;
@@ -198,7 +198,7 @@ namespace FrontDisplay.Controls
             }
             else
             {
-                _offset += ControlWidth * 0.04;
+                _offset += ControlWidth * Animation.AnimationStep;
                 if (_offset >= ControlWidth)
                 {
                     CurrentItem += 1;

@@ -12,8 +12,6 @@ namespace FrontDisplay
 
         public Gradient()
         {
-            _brush = new LinearGradientBrush();
-
             _brush = new LinearGradientBrush
             {
                 StartPoint = new Point(0.0, 1.0),

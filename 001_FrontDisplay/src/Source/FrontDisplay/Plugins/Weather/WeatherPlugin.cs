@@ -62,7 +62,7 @@ namespace FrontDisplay.Weather
 		{
 			UpdateDate();
 			_weatherTimer.Interval = NextTimerInterval;
-			GetCurrentWeather(p => Utility.InvokedCall((DispatcherObject) _weatherControl, UpdateWeather, p));
+			GetCurrentWeather(p => Utility.InvokedCall(_weatherControl, UpdateWeather, p));
 		}
 
 		private void UpdateWeather(WeatherInfo weather)
