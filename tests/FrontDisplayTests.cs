@@ -55,7 +55,7 @@ namespace FrontDisplay.Tests
         {
             // FrontDisplay's folder as it is built, with this assembly beside it for the host
             var built = Path.GetDirectoryName(new Uri(typeof(MusicClientManager).Assembly.CodeBase).LocalPath)
-                .Replace(Path.Combine("tests", "bin"), Path.Combine("001_FrontDisplay", "bin"));
+                .Replace(Path.Combine("tests", "bin"), Path.Combine("FrontDisplay", "bin"));
             var frontDisplay = Path.Combine(_folder.Path, "FrontDisplay");
             foreach (var file in Directory.GetFiles(built, "*", SearchOption.AllDirectories))
             {
