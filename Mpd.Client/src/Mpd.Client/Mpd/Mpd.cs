@@ -23,36 +23,37 @@ namespace Mpd
         public Mpd(string ipAddress, int port)
         {
             _socket = new TcpClient(ipAddress, port);
-            _socket.NoDelay = true;
-            _netStream = _socket.GetStream();
-            _netStream.ReadTimeout = 5000;
-            _streamWriter = new StreamWriter(_netStream);
-
-            var buf = new Byte[100];
-            string value = Encoding.UTF8.GetString(buf, 0, _netStream.Read(buf, 0, buf.Length));
-
-            var response = value.TrimEnd('\n');
-            var split = response.Split(' ');
-
-            if (split.Length < 3 || split[0] != Response.Ok ||split[1] != "MPD")
+            try
             {
-                throw new MpdException("Cannot find MPD server.");
-            }
+                _socket.NoDelay = true;
+                _netStream = _socket.GetStream();
+                _netStream.ReadTimeout = 5000;
+                _streamWriter = new StreamWriter(_netStream);
 
-            Version = split[2];
+                var buf = new Byte[100];
+                string value = Encoding.UTF8.GetString(buf, 0, _netStream.Read(buf, 0, buf.Length));
+
+                var response = value.TrimEnd('\n');
+                var split = response.Split(' ');
+
+                if (split.Length < 3 || split[0] != Response.Ok ||split[1] != "MPD")
+                {
+                    throw new MpdException("Cannot find MPD server.");
+                }
+
+                Version = split[2];
+            }
+            catch
+            {
+                Close();
+                throw;
+            }
         }
 
         public string SendShortCommand(string command)
         {
-            lock (_networkStreamLock)
-            {
-                _streamWriter.WriteLine(command);
-                _streamWriter.Flush();
-
-                var buf = new Byte[4096 * 2];
-                var len = _netStream.Read(buf, 0, buf.Length);
-                return Encoding.UTF8.GetString(buf, 0, len);
-            }
+            // A response may come in several reads: it ends with its OK or ACK line.
+            return SendCommandWithLongResponse(command);
         }
 
         public string SendCommandWithLongResponse(string command)
@@ -71,14 +72,18 @@ namespace Mpd
                     do
                     {
                         response = sr.ReadLine();
+                        if (response == null)
+                        {
+                            throw new IOException("The MPD server closed the connection.");
+                        }
                         sb.Append(response);
                         sb.Append("\n");
                     }
                     while (response != Response.Ok && !response.StartsWith(Response.Error));
                 }
-                catch (IOException)
+                catch (IOException ex)
                 {
-                    return string.Empty;
+                    throw new MpdException("Cannot read the response of MPD server.", ex);
                 }
 
                 return sb.ToString();

@@ -17,6 +17,7 @@ namespace Mpd
         private MpdStatus _status;
         private int _updateTimerPeriod = 500;
         private System.Threading.Timer _timer;
+        private readonly object _timerLock = new object();
         private ISong _currentSong = NullSong.Instance;
         private IMusicLibrary _library;
         private IPlaylist _playList;
@@ -125,9 +126,12 @@ namespace Mpd
         {
             UpdateStatus();
 
-            if(_timer != null)
+            lock (_timerLock)
             {
-                _timer.Change(_updateTimerPeriod, Timeout.Infinite);
+                if(_timer != null)
+                {
+                    _timer.Change(_updateTimerPeriod, Timeout.Infinite);
+                }
             }
         }
 
@@ -204,9 +208,13 @@ namespace Mpd
         {
             IsConnected = false;
 
-            if (_timer != null)
+            lock (_timerLock)
             {
-                _timer.Change(Timeout.Infinite, Timeout.Infinite);
+                if (_timer != null)
+                {
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
 
             if (_mpd != null)
@@ -219,11 +227,14 @@ namespace Mpd
 
         public override void Dispose()
         {
-            if(_timer != null)
+            lock (_timerLock)
             {
-                _timer.Change(Timeout.Infinite, Timeout.Infinite);
-                _timer.Dispose();
-                _timer = null;
+                if(_timer != null)
+                {
+                    _timer.Change(Timeout.Infinite, Timeout.Infinite);
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
 
             Disconnect();
