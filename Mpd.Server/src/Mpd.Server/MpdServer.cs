@@ -67,6 +67,8 @@ namespace Mpd
                 return;
             }
             _isDisposed = true;
+            _musicPlayer.PlaylistChanged -= MusicPlayerPlaylistChanged;
+            _musicPlayer.Library.DatabaseUpdated -= LibraryDatabaseUpdated;
             if (_server != null)
             {
                 _server.Stop();
@@ -122,6 +124,7 @@ namespace Mpd
 
             var commandBytes = new byte[MaxCommandLength];
             int commandPosition = 0;
+            var isTooLong = false; // the rest of a line too long is skipped
 
             stream.ReadTimeout = 60000;
             try
@@ -140,14 +143,18 @@ namespace Mpd
                         {
                             // Test the command
                             var command = Encoding.UTF8.GetString(commandBytes, 0, commandPosition);
-                            mpdCommandParser.ParseCommand(command);
+                            if (!isTooLong)
+                            {
+                                mpdCommandParser.ParseCommand(command);
+                            }
+                            isTooLong = false;
                             commandPosition = 0;
                         }
                         else if (bytes[i] == '\r')
                         {
                             // Ignore
                         }
-                        else
+                        else if (!isTooLong)
                         {
                             // Copy to the command
                             commandBytes[commandPosition] = bytes[i];
@@ -156,6 +163,7 @@ namespace Mpd
                             {
                                 // Too much bytes in this command
                                 commandPosition = 0;
+                                isTooLong = true;
                                 SendErrorToClient(
                                     string.Format("Command exceeds max length ({0})", MaxCommandLength),
                                     stream);

@@ -21,7 +21,7 @@ namespace Mpd
             Songs = musicPlayer.Library.Songs.Count();
             PlayTime = (int)musicPlayer.Playlist.Sum(song => song.Time.TotalSeconds);
             DBPlayTime = (int)musicPlayer.Library.Songs.Sum(song => song.Time.TotalSeconds);
-            DBUpdate = (long)(DateTime.Now - new DateTime(1970, 1, 1)).TotalSeconds;
+            DBUpdate = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
         }
     }
 }
