@@ -116,13 +116,14 @@ namespace FrontDisplay.Controls
             this.FontSize,
             this.Stroke
             );
+            double thickness = this.StrokeThickness;
             drawingContext.DrawText(formattedText, new Point(0, 0));
-            drawingContext.DrawText(formattedText, new Point(0, 2));
-            drawingContext.DrawText(formattedText, new Point(2, 0));
-            drawingContext.DrawText(formattedText, new Point(2, 2));
+            drawingContext.DrawText(formattedText, new Point(0, 2 * thickness));
+            drawingContext.DrawText(formattedText, new Point(2 * thickness, 0));
+            drawingContext.DrawText(formattedText, new Point(2 * thickness, 2 * thickness));
 
             formattedText.SetForegroundBrush(this.Foreground);
-            drawingContext.DrawText(formattedText, new Point(1, 1));
+            drawingContext.DrawText(formattedText, new Point(thickness, thickness));
         }
 
         public void CreateText()
@@ -194,8 +195,8 @@ namespace FrontDisplay.Controls
 
         public Brush Foreground
         {
-            get { return (Brush)GetValue(Control.ForegroundProperty); }
-            set { SetValue(Control.ForegroundProperty, value); }
+            get { return (Brush)GetValue(ForegroundProperty); }
+            set { SetValue(ForegroundProperty, value); }
         }
 
         public Thickness Padding

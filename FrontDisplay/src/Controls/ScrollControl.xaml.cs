@@ -33,7 +33,7 @@ namespace FrontDisplay.Controls
                 }
                 if (_currentItem >= ContentPanel.Children.Count - ControlsPerPage)
                 {
-                    _currentItem = ContentPanel.Children.Count - ControlsPerPage;
+                    _currentItem = Math.Max(0, ContentPanel.Children.Count - ControlsPerPage);
                 }
                 UpdateNavigationButtons();
             }

@@ -23,6 +23,9 @@ namespace FrontDisplay
 
         private static void Navigate(Control control, IAnimation animation, bool useHistory)
         {
+            // a transition still running ends at once, and this one starts from its page
+            while (_timer != null && _timer.IsEnabled && Global.MainPanel.Children.Count > 1)
+                TimerTick(_timer, System.EventArgs.Empty);
             if (Global.MainPanel.Children.Contains(control))
                 return;
             ThemeManager.UpdateControlBackground(control);

@@ -147,8 +147,6 @@ namespace FrontDisplay
                 return false;
 
             var interopHelper = new WindowInteropHelper(windowControl);
-            var hwndSource = HwndSource.FromHwnd(interopHelper.Handle);
-            if (hwndSource != null) hwndSource.AddHook(WndProc);
 
             // validate that the hotkey is not empty.
             if (Empty)
@@ -175,17 +173,21 @@ namespace FrontDisplay
                     {
                         return false;
                     }
+                    throw new Win32Exception();
                 }
             }
             catch (Win32Exception)
             {
-                // Key already registered
+                // Key already registered, or not registered for another reason
                 return false;
             }
             catch (NotSupportedException)
             {
                 return false;
             }
+
+            var hwndSource = HwndSource.FromHwnd(interopHelper.Handle);
+            if (hwndSource != null) hwndSource.AddHook(WndProc);
 
             // mark the hotkey as registered.
             _registered = true;

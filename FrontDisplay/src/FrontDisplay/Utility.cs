@@ -95,14 +95,16 @@ namespace FrontDisplay
                     if (isDownload)
                         try
                         {
-                            var client = new WebClient();
-                            string url = webImagePath + imageName;
-
-                            if (!Directory.Exists(imagePath))
+                            using (var client = new WebClient())
                             {
-                                Directory.CreateDirectory(imagePath);
+                                string url = webImagePath + imageName;
+
+                                if (!Directory.Exists(imagePath))
+                                {
+                                    Directory.CreateDirectory(imagePath);
+                                }
+                                client.DownloadFile(url, imagePath + imageName);
                             }
-                            client.DownloadFile(url, imagePath + imageName);
                             image.Source = new BitmapImage(new Uri(imagePath + imageName));
                         }
                         catch (Exception ex)

@@ -127,10 +127,13 @@ namespace FrontDisplay.Music
             try
             {
                 player.Connect();
-                if (_player == NullMusicPlayer.Instance && player.State != PlayerState.Unknown)
+                lock (_players) // plug-ins connect at once, on pool threads
                 {
-                    _player = player;
-                    OnCurrentPlayerChanged();
+                    if (_player == NullMusicPlayer.Instance && player.State != PlayerState.Unknown)
+                    {
+                        _player = player;
+                        OnCurrentPlayerChanged();
+                    }
                 }
             }
             catch (Exception ex)

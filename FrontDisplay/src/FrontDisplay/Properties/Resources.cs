@@ -7,9 +7,11 @@ namespace FrontDisplay.Properties
 	/// </summary>
 	internal static class Resources
 	{
+		private static Icon _application;
+
 		internal static Icon Application
 		{
-			get { return Icon.FromHandle(Blank(32).GetHicon()); }
+			get { return _application ?? (_application = Icon.FromHandle(Blank(32).GetHicon())); }
 		}
 
 		internal static Bitmap Music

@@ -146,6 +146,7 @@ namespace FrontDisplay.Weather
 			Def.Localization.CultureChanged -= LocalizationCultureChanged;
 			if (_weatherTimer != null) _weatherTimer.Stop();
 			if (_hotkey != null) _hotkey.Unregister();
+			IsActive = false;
 		}
 
 		private void LocalizationCultureChanged(CultureInfo cultureInfo)

@@ -157,7 +157,7 @@ namespace FrontDisplay.Music
             _config.IsAutoShowOnPlaying = page.AutoShowOnPlayingCheckBox.IsChecked.Value;
             _config.IsCloseOnIdle = page.CloseOnIdleCheckBox.IsChecked.Value;
             int idleTimeout;
-            if (int.TryParse(page.IdleDelayTextBox.Text, out idleTimeout))
+            if (int.TryParse(page.IdleDelayTextBox.Text, out idleTimeout) && idleTimeout >= 0)
             {
                 _config.IdleTimeout = idleTimeout;
                 _idleTimer.Interval = new TimeSpan(0, 0, idleTimeout);
