@@ -244,6 +244,7 @@ int GetWindowTextA(void *window, char *buffer, int size)
 }
 
 void *OpenProcess(uint32_t access, int inherit, uint32_t process_id) { return (void *)(uintptr_t)(process_id ? process_id : 1); }
+int CloseHandle(void *handle) { return handle != NULL; }
 
 /* Winamp's playlist titles, at the addresses IPC_GETPLAYLISTTITLE gives. */
 int ReadProcessMemory(void *process, intptr_t address, void *buffer, uint32_t size, uint32_t *read)

@@ -77,6 +77,8 @@ namespace WinampClient
 
         private Timer _timer;
 
+        private readonly object _timerLock = new object();
+
         private WinampStatus _status;
 
         private int _updateTimerPeriod = 250;
@@ -198,11 +200,14 @@ namespace WinampClient
 
         public override void Dispose()
         {
-            if (_timer != null)
+            lock (_timerLock)
             {
-                _timer.Change(Timeout.Infinite, Timeout.Infinite);
-                _timer.Dispose();
-                _timer = null;
+                if (_timer != null)
+                {
+                    _timer.Change(Timeout.Infinite, Timeout.Infinite);
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
             Disconnect();
         }
@@ -218,15 +223,23 @@ namespace WinampClient
 
         public override void Connect()
         {
-            _timer = new Timer(TimerTick);
-            _timer.Change(_updateTimerPeriod, Timeout.Infinite);
+            lock (_timerLock)
+            {
+                if (_timer != null) _timer.Dispose();
+                _timer = new Timer(TimerTick);
+                _timer.Change(_updateTimerPeriod, Timeout.Infinite);
+            }
             IsConnected = true;
         }
 
         public override void Disconnect()
         {
             IsConnected = false;
-            if (_timer != null) _timer.Change(Timeout.Infinite, Timeout.Infinite);
+            lock (_timerLock)
+            {
+                if (_timer != null) _timer.Dispose();
+                _timer = null;
+            }
         }
 
         #endregion
@@ -242,7 +255,10 @@ namespace WinampClient
         private void TimerTick(Object state)
         {
             UpdateStatus();
-            if (_timer != null) _timer.Change(_updateTimerPeriod, Timeout.Infinite);
+            lock (_timerLock)
+            {
+                if (_timer != null) _timer.Change(_updateTimerPeriod, Timeout.Infinite);
+            }
         }
 
         #endregion
@@ -552,6 +568,8 @@ namespace WinampClient
         {
             winampPlaylist[i] = ReadStringFromWinampMemory(NativeMethods.SendMessage(hWndWinamp, WM_WA_IPC, i, IPC_GETPLAYLISTTITLE), hWinampMemoryHandle);
         }
+        NativeMethods.CloseHandle(hWinampMemoryHandle);
+        winampProcess.Dispose();
 
         // done!
         return winampPlaylist;
@@ -649,6 +667,7 @@ namespace WinampClient
             status.State = GetState();
             status.SongId = GetPlaylistPosition();
             status.Volume = (byte)((GetVolume() * 100) / 255);
+            status.Bitrate = GetSongBitRate();
         }
         else
         {
