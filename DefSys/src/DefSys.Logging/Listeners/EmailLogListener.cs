@@ -114,10 +114,11 @@ namespace Def.Log
 
 			try
 			{
-				MailMessage mail = new MailMessage(FromEmail, ToEmail, Subject, message);
-				SmtpClient smtpClient = new SmtpClient(SmtpServer);
-
-				smtpClient.Send(mail);
+				using (MailMessage mail = new MailMessage(FromEmail, ToEmail, Subject, message))
+				using (SmtpClient smtpClient = new SmtpClient(SmtpServer))
+				{
+					smtpClient.Send(mail);
+				}
 			}
 			catch
 			{

@@ -129,11 +129,10 @@ namespace Def.Log
 					? _logDirectory + Path.AltDirectorySeparatorChar + GetCallerClassName() + ".txt"
 					: _logFile;
 				FileStream stream = new FileStream(logFile, FileMode.Append);
-				StreamWriter sw = new StreamWriter(stream);
-
-				sw.WriteLine(GetLogLine(message, logLevel));
-
-				sw.Close();
+				using (StreamWriter sw = new StreamWriter(stream))
+				{
+					sw.WriteLine(GetLogLine(message, logLevel));
+				}
 			}
 			catch (IOException)
 			{

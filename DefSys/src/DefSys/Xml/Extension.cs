@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Xml;
 
 namespace System.Xml
@@ -32,19 +33,19 @@ namespace System.Xml
             }
             else if (typeof(T) == typeof(decimal))
             {
-                result = Convert.ToDecimal(value);
+                result = Convert.ToDecimal(value, CultureInfo.InvariantCulture);
             }
             else if (typeof(T) == typeof(double))
             {
-                result = Convert.ToDouble(value);
+                result = Convert.ToDouble(value, CultureInfo.InvariantCulture);
             }
             else if (typeof(T) == typeof(float))
             {
-                result = Convert.ToSingle(value);
+                result = Convert.ToSingle(value, CultureInfo.InvariantCulture);
             }
             else if (typeof(T) == typeof(DateTime))
             {
-                result = Convert.ToDateTime(value);
+                result = Convert.ToDateTime(value, CultureInfo.InvariantCulture);
             }
             else if (typeof(T).IsEnum)
             {
@@ -75,7 +76,7 @@ namespace System.Xml
         {
             try
             {
-                var result = xmlNode.GetAttribute(name, Convert.ToString(defaultValue));
+                var result = xmlNode.GetAttribute(name, Convert.ToString(defaultValue, CultureInfo.InvariantCulture));
 
                 return GetValue<T>(result);
             }
@@ -181,7 +182,7 @@ namespace System.Xml
         /// <returns>Hodnota prvku.</returns>
         public static T GetElement<T>(this XmlNode xmlNode, string name, T defaultValue)
         {
-            string result = xmlNode.GetElement(name, defaultValue.ToString());
+            string result = xmlNode.GetElement(name, Convert.ToString(defaultValue, CultureInfo.InvariantCulture));
 
             try
             {

@@ -36,7 +36,7 @@ namespace System
 				delimiters = " \t";
 
 			ArrayList list = new ArrayList();
-			string pattern = "\"([^\"\\\\]*[\\\\.[^\"\\\\]*]*)\"|([^" + delimiters + "]+)";
+			string pattern = "\"([^\"\\\\]*(?:\\\\.[^\"\\\\]*)*)\"|([^" + delimiters + "]+)";
 
 			foreach (Match match in Regex.Matches(text, pattern))
 			{
