@@ -29,12 +29,12 @@ namespace MPlayer.Core
 
 		internal override string getTrack()
 		{
-			return getTagValue("TRACK");
+			return getTagValue("TRACKNUMBER");
 		}
 
 		internal override string getYear()
 		{
-			return getTagValue("YEAR");
+			return getTagValue("DATE");
 		}
 
 		internal override string getGenre()

@@ -81,7 +81,7 @@ namespace MPlayer.Core
 			{
 				if (_outputs == null)
 				{
-					_outputs = new List<Output>();
+					var outputs = new List<Output>();
 					FMOD.System system = null;
 					try
 					{
@@ -90,8 +90,9 @@ namespace MPlayer.Core
 						int numDrivers = GetCommand<int>(system.getNumDrivers);
 						for (int id = 0; id < numDrivers; id++)
 						{
-							_outputs.Add(new Output {Id = id, Name = GetOutputName(system, id)});
+							outputs.Add(new Output {Id = id, Name = GetOutputName(system, id)});
 						}
+						_outputs = outputs; // kept only when the whole list is read
 					}
 					finally
 					{

@@ -91,7 +91,7 @@ namespace MPlayer.Core.Database
 						string readLine = stream.ReadLine();
 						if (!readLine.StartsWith("#"))
 						{
-							var song = _database.GetSong(readLine);
+							var song = _database != null ? _database.GetSong(readLine) : null;
 							if (song != null)
 								Add(song);
 						}

@@ -85,7 +85,7 @@ namespace MPlayer.Core.Database
 
         public ICollection<string> Directories
         {
-            get { return _directories.ToArray(); }
+            get { lock (_directories) return _directories.ToArray(); }
         }
 
         public int GetSongId(ISong song)
@@ -124,7 +124,8 @@ namespace MPlayer.Core.Database
         private void DoReadSongInfo()
         {
             Logger.Debug(string.Format("Searching directory '{0}' for changes.", this.RootDirectory));
-            _directories.Update();
+            lock (_directories)
+                _directories.Update();
             InitializeDirs(_rootDirectory);
 
             Logger.Debug("Reading of song info started");
@@ -176,7 +177,8 @@ namespace MPlayer.Core.Database
         private void InitializeDirs(string directory)
         {
             string[] files = System.IO.Directory.GetFiles(directory);
-            _directories.Add(directory);
+            lock (_directories)
+                _directories.Add(directory);
 
             foreach (var file in files)
                 Add(file.NormalizePath());
